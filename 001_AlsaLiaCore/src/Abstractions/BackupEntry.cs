@@ -7,6 +7,6 @@ public sealed record BackupEntry(
     string TweakId,
     string Kind,
     string Target,
-    string OldValue,
-    string OldValueKind,
+    string? OldValue,
+    string? OldValueKind,
     DateTimeOffset CreatedAt);

@@ -1,10 +1,11 @@
 namespace AlsaLia.Core.Abstractions;
 
 /// <summary>
-/// Declared in ascending order of severity, from Info to Critical.
+/// Declared in ascending order of severity, from Good to Critical.
 /// </summary>
 public enum FindingSeverity
 {
+    Good,
     Info,
     Warning,
     Critical

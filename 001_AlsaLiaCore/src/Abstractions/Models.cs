@@ -10,7 +10,11 @@ public sealed record DnsProvider(string Id, string Name, string Primary, string 
 /// MedianMs is null when no median time is available; Failures counts failed lookups; CurrentSystem
 /// marks the server the system already uses.
 /// </summary>
-public sealed record DnsBenchmarkResult(string Name, string Server, double? MedianMs, int Failures, bool CurrentSystem, string ProviderId);
+public sealed record DnsBenchmarkResult(string Name, string Server, double? MedianMs, int Failures, bool CurrentSystem, string? ProviderId)
+{
+    /// <summary>A null median means the server never answered.</summary>
+    public bool Reachable => MedianMs is not null;
+}
 
 public sealed record BloatApp(string Name, string DisplayName, string Description, string PackageFullName, string PackageFamilyName, bool Recommended);
 

@@ -150,14 +150,14 @@ public sealed class BenchmarkService : IBenchmarkService
 
         return new BenchmarkResult(
             Label: label,
-            Time: DateTimeOffset.Now,
-            MeasuredTime: TimeSpan.FromMilliseconds(totalMs),
+            RunAt: DateTimeOffset.Now,
+            Duration: TimeSpan.FromMilliseconds(totalMs),
             AvgFps: frames.Count / (totalMs / 1000.0),
             OnePercentLowFps: 1000.0 / SlowestMean(sorted, 0.01),
             PointOnePercentLowFps: 1000.0 / SlowestMean(sorted, 0.001),
-            AvgFrameTimeMs: avgMs,
-            StdDevMs: Math.Sqrt(variance),
-            FrameTimes: Downsample(frames, MaxGraphPoints));
+            FrametimeAvgMs: avgMs,
+            FrametimeStdDevMs: Math.Sqrt(variance),
+            FrametimesMs: Downsample(frames, MaxGraphPoints));
     }
 
     /// <summary>Mean frame time over the slowest <paramref name="fraction"/> of frames (at least one frame).</summary>

@@ -72,15 +72,15 @@ public sealed class BiosService : IBiosService
     }
 
     /// <summary>
-    /// Maps a readiness state into a check; any state other than Ok or Off shows as "Couldn't
+    /// Maps a readiness state into a check; any state other than Yes or No shows as "Couldn't
     /// check" but keeps the full steps.
     /// </summary>
     private static BiosCheck Simple(string id, string title, ReadinessState state, string brand, bool amd, string why)
     {
         string value = state switch
         {
-            ReadinessState.Ok => "On",
-            ReadinessState.Off => "Off",
+            ReadinessState.Yes => "On",
+            ReadinessState.No => "Off",
             _ => "Couldn't check",
         };
         return new(id, title, state, value, why, BiosGuides.Steps(id, brand, amd), AutoDetected: true);
@@ -121,13 +121,13 @@ public sealed class BiosService : IBiosService
         // through.
         bool fast = ddr5 ? speed >= 6000 : speed >= 3466;
         if (fast)
-            return new("xmp", title, ReadinessState.Ok, $"On ({speed} MT/s)",
+            return new("xmp", title, ReadinessState.Yes, $"On ({speed} MT/s)",
                 "RAM runs at a slow standard speed until you turn on its profile. It's often the biggest free FPS gain, especially for 1% lows.", steps);
 
         // Example: DDR4 at 2666 or DDR5 at 4800 is read as the profile being off.
         bool atBase = ddr5 ? Ddr5Base.Contains(speed) : Ddr4Base.Contains(speed);
         if (atBase)
-            return new("xmp", title, ReadinessState.Off, $"Probably off ({speed} MT/s)",
+            return new("xmp", title, ReadinessState.No, $"Probably off ({speed} MT/s)",
                 "RAM runs at a slow standard speed until you turn on its profile. It's often the biggest free FPS gain, especially for 1% lows.", steps);
 
         // A mid-range speed (e.g. running a 5200 kit at 4800 while XMP 5200 is on) is a
@@ -190,9 +190,9 @@ public sealed class BiosService : IBiosService
         // At 1 GB or more the bar counts as resized. At or under 320 MB it counts as off. Anything
         // between, or no window at all, is left unknown.
         if (best >= (1UL << 30))
-            return new("rebar", title, ReadinessState.Ok, "On", why, steps);
+            return new("rebar", title, ReadinessState.Yes, "On", why, steps);
         if (best > 0 && best <= (320UL << 20))
-            return new("rebar", title, ReadinessState.Off, "Probably off", why, steps);
+            return new("rebar", title, ReadinessState.No, "Probably off", why, steps);
         return new("rebar", title, ReadinessState.Unknown,
             "Couldn't confirm. Check NVIDIA Control Panel → System Information, or AMD Software → Performance.", why, steps);
     }
@@ -207,13 +207,13 @@ public sealed class BiosService : IBiosService
         // A running hypervisor can only run with firmware virtualization on. It also makes
         // VirtualizationFirmwareEnabled read false, so it has to be checked first.
         if (hyper is true)
-            return new("virt", title, ReadinessState.Ok, "On", why, steps);
+            return new("virt", title, ReadinessState.Yes, "On", why, steps);
 
         object? fw = First("SELECT VirtualizationFirmwareEnabled FROM Win32_Processor")?["VirtualizationFirmwareEnabled"];
         // A missing or non-bool value means the property couldn't be read, which is not the same
         // as off.
         return fw is bool b
-            ? new BiosCheck("virt", title, b ? ReadinessState.Ok : ReadinessState.Off, b ? "On" : "Off", why, steps)
+            ? new BiosCheck("virt", title, b ? ReadinessState.Yes : ReadinessState.No, b ? "On" : "Off", why, steps)
             : new BiosCheck("virt", title, ReadinessState.Unknown, "Couldn't check", why, steps);
     }
 

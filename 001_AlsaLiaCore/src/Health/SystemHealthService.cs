@@ -41,11 +41,11 @@ public sealed class SystemHealthService : ISystemHealthService
                 (ReadinessState.Unknown, ReadinessState.Unknown, false));
 
             bool win11 = IsWindows11;
-            // Vanguard readiness requires both TPM and Secure Boot to be Ok; Unknown counts as not
+            // Vanguard readiness requires both TPM and Secure Boot to be Yes; Unknown counts as not
             // ready.
-            bool vanguard = tpm is ReadinessState.Ok && sb == ReadinessState.Ok;
+            bool vanguard = tpm is ReadinessState.Yes && sb == ReadinessState.Yes;
             // FACEIT needs Memory Integrity; on Windows 11 it also needs what Vanguard needs.
-            bool faceit = hvci == ReadinessState.Ok && (!win11 || vanguard);
+            bool faceit = hvci == ReadinessState.Yes && (!win11 || vanguard);
 
             string summary = BuildSummary(tpm, sb, hvci, vanguard, faceit, win11, hvciPending);
             return new AntiCheatReadiness(tpm, sb, vbs, hvci, vanguard, faceit, summary);
@@ -67,7 +67,7 @@ public sealed class SystemHealthService : ISystemHealthService
             var tpm = results.Cast<ManagementBaseObject>().FirstOrDefault();
             // The namespace exists but holds no TPM instance, so the TPM is reported as off rather
             // than unknown.
-            if (tpm is null) return ReadinessState.Off;
+            if (tpm is null) return ReadinessState.No;
             bool enabled = tpm["IsEnabled_InitialValue"] is true;
             bool activated = tpm["IsActivated_InitialValue"] is true;
             // SpecVersion is a list such as "2.0, 0, 1.16"; only a leading "2.0" counts as TPM
@@ -75,10 +75,10 @@ public sealed class SystemHealthService : ISystemHealthService
             bool twoPoint0 = (tpm["SpecVersion"] as string)?
                 .TrimStart()
                 .StartsWith("2.0", StringComparison.Ordinal) == true;
-            return enabled && activated && twoPoint0 ? ReadinessState.Ok : ReadinessState.Off;
+            return enabled && activated && twoPoint0 ? ReadinessState.Yes : ReadinessState.No;
         }
         catch (ManagementException e) when (unchecked((int)e.ErrorCode) == unchecked((int)0x8004100E))
-        { return ReadinessState.Off; }
+        { return ReadinessState.No; }
         catch { return ReadinessState.Unknown; }
     }
 
@@ -86,8 +86,8 @@ public sealed class SystemHealthService : ISystemHealthService
     {
         object? v = Reg.Read(RegistryHive.LocalMachine,
             @"SYSTEM\CurrentControlSet\Control\SecureBoot\State", "UEFISecureBootEnabled").Value;
-        // Only a DWORD value of 1 counts; a missing key or other type reads as Off.
-        return v is int i && i == 1 ? ReadinessState.Ok : ReadinessState.Off;
+        // Only a DWORD value of 1 counts; a missing key or other type reads as No.
+        return v is int i && i == 1 ? ReadinessState.Yes : ReadinessState.No;
     }
 
     /// <summary>
@@ -123,15 +123,15 @@ public sealed class SystemHealthService : ISystemHealthService
             bool svcRunning = dg["SecurityServicesRunning"] is Array svcRaw &&
                        svcRaw.Cast<object>().Any(v => Convert.ToInt32(v, CultureInfo.InvariantCulture) == 2);
 
-            return (vbsRunning ? ReadinessState.Ok : ReadinessState.Off,
-                    svcRunning ? ReadinessState.Ok : ReadinessState.Off,
+            return (vbsRunning ? ReadinessState.Yes : ReadinessState.No,
+                    svcRunning ? ReadinessState.Yes : ReadinessState.No,
                     pendingRestart: !svcRunning && registryEnabled);
         }
         catch
         {
             // registryEnabled is necessary but not sufficient: it says Memory
             // Integrity is configured, not that it is running.
-            return (ReadinessState.Unknown, registryEnabled ? ReadinessState.Ok : ReadinessState.Off, false);
+            return (ReadinessState.Unknown, registryEnabled ? ReadinessState.Yes : ReadinessState.No, false);
         }
     }
 
@@ -141,11 +141,11 @@ public sealed class SystemHealthService : ISystemHealthService
         if (vanguard && faceit) return "Your PC meets the security requirements of Riot Vanguard and FACEIT.";
 
         var gaps = new List<string>();
-        if (tpm != ReadinessState.Ok)
+        if (tpm != ReadinessState.Yes)
             gaps.Add(tpm == ReadinessState.Unknown ? "TPM 2.0 could not be checked" : "TPM 2.0 is off");
-        if (secureBoot != ReadinessState.Ok) gaps.Add("Secure Boot is off");
+        if (secureBoot != ReadinessState.Yes) gaps.Add("Secure Boot is off");
         // The Memory Integrity gap is listed only when it actually blocks FACEIT.
-        if (!faceit && hvci != ReadinessState.Ok)
+        if (!faceit && hvci != ReadinessState.Yes)
             gaps.Add(hvciPendingRestart ? "Memory Integrity needs a restart to turn on" : "Memory Integrity is off");
 
         string blocked = !vanguard

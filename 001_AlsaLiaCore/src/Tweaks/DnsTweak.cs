@@ -24,7 +24,7 @@ public sealed class DnsTweak : TweakBase
         "Use a faster DNS",
         "Switches your DNS to a fast public resolver (Cloudflare by default; pick another on the Network page). Launchers, stores and browsers look up servers faster. It does not lower your in-game ping.",
         "Faster lookups, no change to ping",
-        TweakCategory.Network, RiskLevel.Green
+        TweakCategory.Network, RiskLevel.Safe
     )) { }
 
     /// <summary>

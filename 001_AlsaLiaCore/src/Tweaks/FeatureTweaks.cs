@@ -36,7 +36,7 @@ public static class FeatureTweaks
                 "Disable Multiplane Overlay (MPO)",
                 "Turns off a Windows display feature that can cause flickering, black screens or stutter on some NVIDIA and multi-monitor setups. Only use it as a fix: without those problems it changes nothing, and on the newest Windows 11 versions it may have no effect.",
                 "Fix for flicker and stutter, otherwise none",
-                TweakCategory.Graphics, RiskLevel.Yellow, false, true),
+                TweakCategory.Graphics, RiskLevel.Advanced, false, true),
                 RegistrySetting.Dword(Lm, @"SOFTWARE\Microsoft\Windows\Dwm", "OverlayTestMode", 5)),
         };
 
@@ -61,12 +61,12 @@ public static class FeatureTweaks
                 "NVIDIA Low Latency Mode: On",
                 "Tells the NVIDIA driver to queue only one frame ahead, which lowers input lag when your GPU is the bottleneck. Games with NVIDIA Reflex ignore this setting; turn Reflex on in those games instead.",
                 "Lower input lag in GPU-heavy games",
-                TweakCategory.Graphics, RiskLevel.Green, true, false), PrerenderLimitId, 1),
+                TweakCategory.Graphics, RiskLevel.Safe, true, false), PrerenderLimitId, 1),
             new NvidiaSettingTweak(backups, new TweakInfo("nvidia.max-performance-pstate",
                 "NVIDIA power: Prefer maximum performance",
                 "Keeps the graphics card at high clocks instead of letting it slow down between frames, which can smooth out frame times in some games. The GPU uses more power and runs warmer at idle.",
                 "Small, steadier frame times; more power use",
-                TweakCategory.Graphics, RiskLevel.Yellow, true, false), PreferredPstateId, PreferMaxPerformance),
+                TweakCategory.Graphics, RiskLevel.Advanced, true, false), PreferredPstateId, PreferMaxPerformance),
         };
 
     /// <summary>
@@ -80,7 +80,7 @@ public static class FeatureTweaks
                 "Prioritize games in the multimedia scheduler",
                 "Raises the Windows multimedia scheduler (MMCSS) priority for games and lowers how much CPU time it reserves for background tasks (from 20% to 10%).",
                 "Small, can steady frame times on busy PCs",
-                TweakCategory.Gaming, RiskLevel.Yellow, false, true),
+                TweakCategory.Gaming, RiskLevel.Advanced, false, true),
                 RegistrySetting.Dword(Lm, MmcssProfile, "SystemResponsiveness", 10, 20),
                 RegistrySetting.Dword(Lm, MmcssProfile + @"\Tasks\Games", "Priority", 6, 2),
                 RegistrySetting.String(Lm, MmcssProfile + @"\Tasks\Games", "Scheduling Category", "High", "Medium"),
@@ -91,7 +91,7 @@ public static class FeatureTweaks
                 "Give the active game more CPU time",
                 "Tells the Windows scheduler to favour the app in front (your game) with longer, boosted time slices. This is the same setting as \"Adjust for best performance of: Programs\", tuned for games.",
                 "Small, mostly 1% lows on busy PCs",
-                TweakCategory.Gaming, RiskLevel.Yellow),
+                TweakCategory.Gaming, RiskLevel.Advanced),
                 RegistrySetting.Dword(Lm, @"SYSTEM\CurrentControlSet\Control\PriorityControl",
                     "Win32PrioritySeparation", 38, 2)),
 
@@ -101,7 +101,7 @@ public static class FeatureTweaks
                 "Stop the Sticky Keys pop-up",
                 "Turns off the shortcuts that open Sticky, Filter and Toggle Keys when you press Shift five times or hold it down, so the pop-up never throws you out of a game. The accessibility features themselves stay available in Settings.",
                 "No FPS change, prevents interruptions",
-                TweakCategory.Gaming, RiskLevel.Green),
+                TweakCategory.Gaming, RiskLevel.Safe),
                 RegistrySetting.String(Cu, @"Control Panel\Accessibility\StickyKeys", "Flags", "506", "510"),
                 RegistrySetting.String(Cu, @"Control Panel\Accessibility\Keyboard Response", "Flags", "122", "126"),
                 RegistrySetting.String(Cu, @"Control Panel\Accessibility\ToggleKeys", "Flags", "58", "62")),
@@ -112,7 +112,7 @@ public static class FeatureTweaks
                 "Don't open Game Bar with the controller button",
                 "Stops the Xbox button on a controller from opening the Game Bar overlay in the middle of a match. Game Bar still opens with Win + G.",
                 "No FPS change, prevents interruptions",
-                TweakCategory.Gaming, RiskLevel.Green),
+                TweakCategory.Gaming, RiskLevel.Safe),
                 RegistrySetting.Dword(Cu, @"Software\Microsoft\GameBar", "UseNexusForGameBarEnabled", 0, 1)),
 
             // Transparency switch in Settings > Personalization.
@@ -120,7 +120,7 @@ public static class FeatureTweaks
                 "Turn off transparency effects",
                 "Makes the taskbar, Start and windows solid instead of see-through, so the desktop compositor does less blur work in the background.",
                 "Small, mostly on weaker GPUs and iGPUs",
-                TweakCategory.Graphics, RiskLevel.Green),
+                TweakCategory.Graphics, RiskLevel.Safe),
                 RegistrySetting.Dword(Cu, @"Software\Microsoft\Windows\CurrentVersion\Themes\Personalize", "EnableTransparency", 0, 1)),
 
             // Power throttling lets background/minimized apps drop to slower, power-efficient
@@ -129,7 +129,7 @@ public static class FeatureTweaks
                 "Turn off power throttling",
                 "Stops Windows from moving background and minimized apps to slow, power-saving CPU modes, so voice chat, overlays and launchers stay responsive while you play. Uses more power on laptops.",
                 "Small, smoother multitasking while gaming",
-                TweakCategory.Power, RiskLevel.Yellow, false, true),
+                TweakCategory.Power, RiskLevel.Advanced, false, true),
                 RegistrySetting.Dword(Lm, @"SYSTEM\CurrentControlSet\Control\Power\PowerThrottling",
                     "PowerThrottlingOff", 1)),
 
@@ -138,14 +138,14 @@ public static class FeatureTweaks
                 "Turn off network throttling for media",
                 "Removes the Windows limit on how many network packets non-media apps may process while audio or video plays, which can add delay to game traffic when Discord or music is running.",
                 "Small, can lower ping spikes with voice chat on",
-                TweakCategory.Network, RiskLevel.Yellow, false, true),
+                TweakCategory.Network, RiskLevel.Advanced, false, true),
                 RegistrySetting.Dword(Lm, MmcssProfile, "NetworkThrottlingIndex", -1, 10)),
 
             new RegistryTweak(backups, new TweakInfo("privacy.tips-suggestions-off",
                 "Turn off Windows tips and suggestions",
                 "Stops tips, \"get even more out of Windows\" screens, suggested apps and lock screen fun facts. Fewer pop-ups and less background downloading.",
                 "No FPS change, fewer interruptions",
-                TweakCategory.Privacy, RiskLevel.Green),
+                TweakCategory.Privacy, RiskLevel.Safe),
                 RegistrySetting.Dword(Cu, @"Software\Microsoft\Windows\CurrentVersion\ContentDeliveryManager", "SubscribedContent-338389Enabled", 0, 1),
                 RegistrySetting.Dword(Cu, @"Software\Microsoft\Windows\CurrentVersion\ContentDeliveryManager", "SubscribedContent-310093Enabled", 0, 1),
                 RegistrySetting.Dword(Cu, @"Software\Microsoft\Windows\CurrentVersion\ContentDeliveryManager", "SubscribedContent-338388Enabled", 0, 1),

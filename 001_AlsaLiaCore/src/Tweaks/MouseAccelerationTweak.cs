@@ -20,7 +20,7 @@ public sealed class MouseAccelerationTweak : RegistryTweak
         new TweakInfo("gaming.mouse-acceleration-off", "Disable mouse acceleration",
             "Turns off \"Enhance pointer precision\" so the cursor moves the same distance for the same hand movement, which helps muscle memory in shooters.",
             "Consistency of aim, no FPS change",
-            TweakCategory.Gaming, RiskLevel.Green),
+            TweakCategory.Gaming, RiskLevel.Safe),
         RegistrySetting.String(RegistryHive.CurrentUser, MousePath, "MouseSpeed", "0"),
         RegistrySetting.String(RegistryHive.CurrentUser, MousePath, "MouseThreshold1", "0"),
         RegistrySetting.String(RegistryHive.CurrentUser, MousePath, "MouseThreshold2", "0"))

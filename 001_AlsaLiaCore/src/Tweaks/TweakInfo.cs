@@ -11,6 +11,6 @@ public sealed record TweakInfo(
     string Description,
     string Impact,
     TweakCategory Category,
-    RiskLevel Risk = RiskLevel.Green,
+    RiskLevel Risk = RiskLevel.Safe,
     bool IsPro = false,
     bool RequiresReboot = false);
