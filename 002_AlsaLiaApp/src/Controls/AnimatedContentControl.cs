@@ -10,6 +10,6 @@ public class AnimatedContentControl : ContentControl
         // Skip while not loaded (initial construction) so the children don't sit at Opacity=0
         // until something finally triggers a layout pass.
         if (newContent is not null && IsLoaded)
-            Infrastructure.Motion.PlayEnter(this, fromY: 12, durationMs: 260, delayMs: 0);
+            Infrastructure.Motion.PlayEnter(this, offsetY: 12, ms: 260, delayMs: 0);
     }
 }

@@ -90,8 +90,8 @@ public class HealthStatusIcon : FrameworkElement
 
         var color = State switch
         {
-            ReadinessState.Good => Success,
-            ReadinessState.Warning => Warning,
+            ReadinessState.Yes => Success,
+            ReadinessState.No => Warning,
             _ => Muted
         };
 
@@ -130,11 +130,11 @@ public class HealthStatusIcon : FrameworkElement
 
         switch (State)
         {
-            case ReadinessState.Good:
+            case ReadinessState.Yes:
                 DrawPolyline(dc, pen, strokeIn, At(0.30, 0.52), At(0.44, 0.66), At(0.71, 0.37));
                 break;
 
-            case ReadinessState.Warning:
+            case ReadinessState.No:
                 // Two strokes, staggered: "×".
                 DrawPolyline(dc, pen, Math.Clamp(strokeIn * 2, 0, 1), At(0.35, 0.35), At(0.65, 0.65));
                 DrawPolyline(dc, pen, Math.Clamp(strokeIn * 2 - 1, 0, 1), At(0.65, 0.35), At(0.35, 0.65));

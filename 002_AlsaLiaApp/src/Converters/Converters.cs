@@ -120,10 +120,10 @@ public sealed class SeverityToBrushConverter : IValueConverter
         // Unknown severities and non-severity inputs use the Info colors.
         string key = value is FindingSeverity s ? s switch
         {
-            FindingSeverity.Success => "Success",
+            FindingSeverity.Good => "Success",
             FindingSeverity.Info => "Accent",
             FindingSeverity.Warning => "Warning",
-            FindingSeverity.Error => "Danger",
+            FindingSeverity.Critical => "Danger",
             _ => "Accent"
         } : "Accent";
         // Unlike the risk converter, "soft" is always appended here, so every mapped name needs a
@@ -141,10 +141,10 @@ public sealed class SeverityToGlyphConverter : IValueConverter
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         => value is FindingSeverity s ? s switch
         {
-            FindingSeverity.Success => "\uE73E",  // CheckMark
+            FindingSeverity.Good => "\uE73E",  // CheckMark
             FindingSeverity.Info => "\uE946",     // Info
             FindingSeverity.Warning => "\uE7BA",  // Warning
-            FindingSeverity.Error => "\uEA39",    // ErrorBadge
+            FindingSeverity.Critical => "\uEA39",    // ErrorBadge
             _ => "\uE946"
         } : "\uE946";
 

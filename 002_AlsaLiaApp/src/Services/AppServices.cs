@@ -1,5 +1,6 @@
 using AlsaLia.Core;
 using AlsaLia.Core.Abstractions;
+using AlsaLia.Core.Licensing;
 
 namespace AlsaLia.App.Services;
 
@@ -24,6 +25,11 @@ public sealed class AppServices
     public ToastService Toasts { get; }
     public TweakRunner Tweaks { get; }
     public LinkOpener Links { get; }
+
+    /// <summary>Polar customer portal for the Pro subscription; empty would mean "coming soon".</summary>
+    public const string AccountPortalUrl = PolarConfig.CustomerPortalUrl;
+    /// <summary>The community Discord invite, opened from the sidebar and from Settings.</summary>
+    public const string DiscordUrl = "https://discord.gg/EXAMPLE";
 
     public string ElevatedAsDifferentUser => Core.ElevatedAsDifferentUser;
     public ILicenseService License => Core.License;

@@ -35,10 +35,12 @@ public sealed class LinkOpener(ToastService toasts)
         "https://www.intel.com/content/www/us/en/download-center/home.html",
         "windowsdefender://coreisolation",
         "https://github.com/GameTechDev/PresentMon/releases",
-        "https://discord.gg/INVITE_CODE_PLACEHOLDER",
-        "https://buy.polar.sh/CHECKOUT_LINK_PLACEHOLDER_1",
-        "https://buy.polar.sh/CHECKOUT_LINK_PLACEHOLDER_2",
-        "https://buy.polar.sh/CHECKOUT_LINK_PLACEHOLDER_3"
+        AppServices.DiscordUrl,
+        "https://buy.polar.sh/polar_cl_PLACEHOLDER_MONTHLY",
+        "https://buy.polar.sh/polar_cl_PLACEHOLDER_YEARLY",
+        "https://buy.polar.sh/polar_cl_PLACEHOLDER_LIFETIME",
+        "https://alsalia.example/#download",
+        "https://boost-site.example"
     };
     private static readonly HashSet<string> AllowedHosts = new(StringComparer.OrdinalIgnoreCase)
     {

@@ -19,13 +19,13 @@ public sealed partial class BenchmarkViewModel : PageViewModel
         Metrics = new ObservableCollection<MetricRowViewModel>
         {
             new(Loc.T("Average FPS"), "fps", higherIsBetter: true, decimals: 0,
-                description: Loc.T("Average frames per second over the whole run.")),
+                tooltip: Loc.T("Average frames per second over the whole run.")),
             new(Loc.T("1% low"), "fps", higherIsBetter: true, decimals: 0,
-                description: Loc.T("1% low (avg of slowest 1%): the average FPS of the slowest 1% of frames. Shows how bad the dips feel.")),
+                tooltip: Loc.T("1% low (avg of slowest 1%): the average FPS of the slowest 1% of frames. Shows how bad the dips feel.")),
             new(Loc.T("0.1% low"), "fps", higherIsBetter: true, decimals: 0,
-                description: Loc.T("0.1% low (avg of slowest 0.1%): the average FPS of the slowest 0.1% of frames – the worst stutters.")),
+                tooltip: Loc.T("0.1% low (avg of slowest 0.1%): the average FPS of the slowest 0.1% of frames – the worst stutters.")),
             new(Loc.T("Frametime stability (σ)"), "ms", higherIsBetter: false, decimals: 2,
-                description: Loc.T("Standard deviation of frametimes. Lower means more even frame pacing.")),
+                tooltip: Loc.T("Standard deviation of frametimes. Lower means more even frame pacing.")),
         };
 
         IsPro = services.License.IsPro;
@@ -478,7 +478,7 @@ public sealed partial class BenchmarkViewModel : PageViewModel
         }
         catch (OperationCanceledException)
         {
-            Toasts.Show(Loc.T("Benchmark cancelled"), kind: ToastKind.Info, duration: 4.5);
+            Toasts.Show(Loc.T("Benchmark cancelled"), kind: ToastKind.Info, seconds: 4.5);
         }
         catch (Exception ex)
         {

@@ -78,7 +78,7 @@ public sealed partial class BiosViewModel : PageViewModel
             // Only checks that need attention and are recommended are counted, matching the ones
             // that open expanded.
             var attention = System.Linq.Enumerable.Count(report.Checks,
-                c => c.State == ReadinessState.Attention && c.Recommended);
+                c => c.State == ReadinessState.No && c.AutoDetected);
             Summary = attention == 0
                 ? Loc.T("Everything AlsaLia can check looks good.")
                 : Loc.F("{0} settings could give you more performance or are needed by anti-cheat. Open them for the steps.", attention);
@@ -111,10 +111,10 @@ public sealed partial class BiosCheckViewModel : ObservableObject
         // Numbers each localized step from 1, e.g. "1. …", "2. …".
         Steps = System.Linq.Enumerable.ToList(
             System.Linq.Enumerable.Select(c.Steps,
-                (string s, int i) => (string)$"{i + 1}. {global::AlsaLia.App.Localization.Loc.T(s)}"));
-        // Steps are hidden for settings already in the Good state, even when steps exist.
-        HasSteps = Steps.Count > 0 && c.State != ReadinessState.Good;
-        IsExpanded = c.State == ReadinessState.Attention && c.Recommended;
+                (string s, int i) => (string)$"{i + 1}. {(global::AlsaLia.App.Localization.Loc.T(s))}"));
+        // Steps are hidden for settings already in the Yes state, even when steps exist.
+        HasSteps = Steps.Count > 0 && c.State != ReadinessState.Yes;
+        IsExpanded = c.State == ReadinessState.No && c.AutoDetected;
     }
 
     public string Title { get; }
@@ -125,12 +125,12 @@ public sealed partial class BiosCheckViewModel : ObservableObject
     public bool HasSteps { get; }
 
     /// <summary>
-    /// Any state other than Good or Attention maps to no quality mark.
+    /// Any state other than Yes or No maps to no quality mark.
     /// </summary>
     public Quality Quality => State switch
     {
-        ReadinessState.Good => Quality.Good,
-        ReadinessState.Attention => Quality.Okay,
+        ReadinessState.Yes => Quality.Good,
+        ReadinessState.No => Quality.Okay,
         _ => Quality.None,
     };
 

@@ -27,7 +27,7 @@ public sealed partial class FindingItemViewModel : ObservableObject
     public FindingSeverity Severity => Finding.Severity;
 
     /// <summary>Whether AlsaLia can apply a one-click fix for this finding.</summary>
-    public bool CanFix => Tweak is not null && Severity != FindingSeverity.Pass;
+    public bool CanFix => Tweak is not null && Severity != FindingSeverity.Good;
 
     /// <summary>Whether there is an external guide to suggest instead.</summary>
     public bool HasGuide => !CanFix && !string.IsNullOrWhiteSpace(Finding.GuideUrl);
@@ -118,16 +118,16 @@ public sealed partial class ReadinessRowViewModel : ObservableObject
 
     public string StateText => State switch
     {
-        ReadinessState.Ok => Loc.T("On"),
-        ReadinessState.NeedsChange => Loc.T("Off"),
+        ReadinessState.Yes => Loc.T("On"),
+        ReadinessState.No => Loc.T("Off"),
         ReadinessState.Unknown => Loc.T("Unknown"),
         _ => Loc.T("Checking…"),
     };
 
     /// <summary>
-    /// Only NeedsChange rows offer the guide action; Ok and Unknown rows hide it.
+    /// Only No rows offer the guide action; Yes and Unknown rows hide it.
     /// </summary>
-    public bool ShowFix => State == ReadinessState.NeedsChange;
+    public bool ShowFix => State == ReadinessState.No;
 
     [RelayCommand]
     private void OpenGuide() => _owner.OpenUrl(GuideUrl);

@@ -147,19 +147,19 @@ public sealed partial class DashboardViewModel : PageViewModel
         Hardware.Add(new HardwareTileViewModel("RAM",
             h.RamGb.ToString("0.#", CultureInfo.CurrentCulture) + " GB",
             h.RamRatedSpeedMhz > 0 ? Loc.F("{0} / {1} MT/s rated", h.RamSpeedMhz, h.RamRatedSpeedMhz) : $"{h.RamSpeedMhz} MT/s",
-            highlight: h.RamRatedSpeedMhz > 0 && h.RamSpeedMhz < h.RamRatedSpeedMhz - 100));
+            needsAttention: h.RamRatedSpeedMhz > 0 && h.RamSpeedMhz < h.RamRatedSpeedMhz - 100));
         Hardware.Add(new HardwareTileViewModel(Loc.T("DISPLAY"),
             $"{h.CurrentRefreshHz} Hz", Loc.F("{0} · max {1} Hz", h.Resolution, h.MaxRefreshHz),
-            highlight: h.CurrentRefreshHz < h.MaxRefreshHz));
+            needsAttention: h.CurrentRefreshHz < h.MaxRefreshHz));
         Hardware.Add(new HardwareTileViewModel("OS", h.OsName, Loc.F("Build {0}", h.OsBuild), false));
         Hardware.Add(new HardwareTileViewModel(Loc.T("POWER"), h.PowerPlanName, Loc.T("Active power plan"), false));
     }
 
     internal void RecountIssues()
     {
-        // Info findings never count as issues, but a fixable Info finding still counts toward
-        // FixableCount.
-        IssueCount = Findings.Count(f => !f.IsFixed && f.Severity != FindingSeverity.Info);
+        // Good and Info findings never count as issues, but a fixable Info finding still counts
+        // toward FixableCount.
+        IssueCount = Findings.Count(f => !f.IsFixed && f.Severity is not (FindingSeverity.Good or FindingSeverity.Info));
         FixableCount = Findings.Count(f => !f.IsFixed && f.CanFix);
         Summary = IssueCount switch
         {
@@ -470,7 +470,7 @@ public sealed partial class DashboardViewModel : PageViewModel
                 var t = Services.Core.Tweaks.Get(d.TweakId);
                 // A tweak id the catalogue no longer knows counts as a failure.
                 if (t is null) { failed++; continue; }
-                if ((await Services.Tweaks.ApplyAsync(t, suppressDrift: true)).Success) ok++; else failed++;
+                if ((await Services.Tweaks.ApplyAsync(t, quiet: true)).Success) ok++; else failed++;
             }
             if (failed == 0)
                 Toasts.Success("Tweaks re-applied", ok == 1 ? Loc.T("1 setting is back the way you set it.") : Loc.F("{0} settings are back the way you set them.", ok));

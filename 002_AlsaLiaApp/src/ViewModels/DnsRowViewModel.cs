@@ -1,7 +1,9 @@
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using AlsaLia.App.Localization;
 using AlsaLia.Core.Abstractions;
+using AlsaLia.Core.Network;
 
 namespace AlsaLia.App.ViewModels;
 
@@ -9,6 +11,19 @@ namespace AlsaLia.App.ViewModels;
 public sealed partial class DnsRowViewModel : ObservableObject
 {
     private readonly NetworkViewModel _owner;
+
+    /// <summary>An empty provider id counts as none; the note comes from the matching catalog provider.</summary>
+    public DnsRowViewModel(NetworkViewModel owner, DnsBenchmarkResult result, bool isFastest)
+    {
+        _owner = owner;
+        Name = Loc.T(result.Name);
+        Server = result.Server;
+        ProviderId = string.IsNullOrEmpty(result.ProviderId) ? null : result.ProviderId;
+        IsCurrent = result.CurrentSystem;
+        IsFastest = isFastest;
+        MedianText = result.MedianMs is null ? Loc.T("No answer") : NetworkViewModel.Ms(result.MedianMs);
+        Note = DnsCatalog.Providers.FirstOrDefault(p => p.Id == ProviderId)?.Note is { } note ? Loc.T(note) : null;
+    }
 
     public string Name { get; }
     public string Server { get; }

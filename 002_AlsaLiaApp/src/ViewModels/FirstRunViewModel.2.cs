@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Input;
 using AlsaLia.App.Infrastructure;
 using AlsaLia.App.Localization;
 using AlsaLia.Core.Abstractions;
-using AlsaLia.Tweaks;
 
 namespace AlsaLia.App.ViewModels;
 

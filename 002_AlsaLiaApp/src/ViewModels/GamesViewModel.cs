@@ -349,7 +349,7 @@ public sealed partial class GamesViewModel : PageViewModel
         var decision = await Views.BoostPromptWindow.AskAsync(Loc.T(game.Name), summary, ct);
         Log.Info($"Auto-Boost: {game.Id} answer {decision}");
 
-        if (decision is BoostDecision.AlwaysBoost or BoostDecision.NeverBoost)
+        if (decision is BoostDecision.Always or BoostDecision.Never)
         {
             // Not awaited, so the decision goes back to the service at once. The short delay gives
             // the service time to store the Always/Never choice before the tile reloads it.
@@ -361,7 +361,7 @@ public sealed partial class GamesViewModel : PageViewModel
                 if (p is not null && item is not null) item.Update(p);
             });
 
-            Toasts.Show(decision == BoostDecision.AlwaysBoost
+            Toasts.Show(decision == BoostDecision.Always
                     ? Loc.F("{0} will be boosted automatically from now on", Loc.T(game.Name))
                     : Loc.F("Auto-Boost turned off for {0}", Loc.T(game.Name)),
                 Loc.T("You can change this on the Games page."), ToastKind.Info, 5);

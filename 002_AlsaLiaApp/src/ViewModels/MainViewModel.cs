@@ -168,7 +168,7 @@ public sealed partial class MainViewModel : ObservableObject
         UpdateVersion = newer;
         // No download button here — the user fetches the update themselves.
         _services.Toasts.Show(Loc.F("AlsaLia Boost {0} is available", newer),
-            "Download it from alsalia.example. Your settings and tweaks are kept.",
+            "Download it from alsalia.app. Your settings and tweaks are kept.",
             ToastKind.Info, 8);
     }
 
@@ -176,7 +176,7 @@ public sealed partial class MainViewModel : ObservableObject
     private void OpenDownload() => _services.Links.Open("https://alsalia.example/#download", "AlsaLia download");
 
     [RelayCommand]
-    private void OpenDiscord() => _services.Links.Open("https://discord.gg/EXAMPLE", "Discord");
+    private void OpenDiscord() => _services.Links.Open(AppServices.DiscordUrl, "Discord");
 
     [RelayCommand]
     private void Navigate(PageViewModel page)

@@ -67,6 +67,9 @@ public sealed partial class OptimizeViewModel : PageViewModel
     /// </summary>
     public bool HasNoResults => !IsLoading && VisibleCount == 0 && TotalCount > 0;
 
+    /// <summary>True while a search, a status filter or a category filter narrows the list.</summary>
+    public bool IsFiltered => SearchText.Trim().Length > 0 || StatusFilter != "all" || CategoryFilter is not null;
+
     [RelayCommand]
     private void SetStatusFilter(string filter) => StatusFilter = filter is "active" or "off" ? filter : "all";
 
@@ -134,7 +137,7 @@ public sealed partial class OptimizeViewModel : PageViewModel
         }
         VisibleCount = AllItems.Count(i => i.IsVisible);
         OnPropertyChanged(nameof(HasNoResults));
-        OnPropertyChanged("IsFiltered");
+        OnPropertyChanged(nameof(IsFiltered));
     }
 
     public override async Task OnNavigatedToAsync()
@@ -217,7 +220,7 @@ public sealed partial class OptimizeViewModel : PageViewModel
     private void SelectSafe() => SelectWhere("Safe", r => r == RiskLevel.Safe);
 
     [RelayCommand]
-    private void SelectCompetitive() => SelectWhere("Competitive", r => r is RiskLevel.Safe or RiskLevel.Balanced);
+    private void SelectCompetitive() => SelectWhere("Competitive", r => r is RiskLevel.Safe or RiskLevel.Advanced);
 
     [RelayCommand]
     private void SelectLaptop() => SelectWhere("Laptop", i =>

@@ -7,8 +7,8 @@ namespace AlsaLia.App.ViewModels;
 public sealed partial class RegionRowViewModel : ObservableObject
 {
     /// <summary>
-    /// Quality is fixed here from the measured latency: under 40 ms is Excellent, under 90 ms Good,
-    /// anything else Poor, and a missing answer is Unknown.
+    /// Quality is fixed here from the measured latency: under 40 ms is Good, under 90 ms Okay,
+    /// anything else Bad, and a missing answer is None.
     /// </summary>
     public RegionRowViewModel(string name, string games, double? ms)
     {
@@ -16,10 +16,10 @@ public sealed partial class RegionRowViewModel : ObservableObject
         Games = games;
         Ms = ms;
         PingText = ms is null ? Loc.T("No answer") : NetworkViewModel.Ms(ms);
-        Quality = ms is null ? Quality.Unknown
-            : ms < 40 ? Quality.Excellent
-            : ms < 90 ? Quality.Good
-            : Quality.Poor;
+        Quality = ms is null ? Quality.None
+            : ms < 40 ? Quality.Good
+            : ms < 90 ? Quality.Okay
+            : Quality.Bad;
     }
 
     public string Name { get; }

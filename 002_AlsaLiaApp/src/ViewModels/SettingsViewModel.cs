@@ -6,6 +6,7 @@ using CommunityToolkit.Mvvm.Input;
 using AlsaLia.App.Infrastructure;
 using AlsaLia.App.Localization;
 using AlsaLia.App.Services;
+using AlsaLia.Core;
 
 namespace AlsaLia.App.ViewModels;
 

@@ -34,7 +34,7 @@ public sealed partial class TweakItemViewModel : ObservableObject
     public bool IsPro => Tweak.IsPro;
     public bool RequiresReboot => Tweak.RequiresReboot;
     public bool IsApplied => State == TweakState.Applied;
-    public bool IsSupported => State != TweakState.Unsupported;
+    public bool IsSupported => State != TweakState.NotSupported;
 
     [ObservableProperty]
     [NotifyCanExecuteChangedFor(nameof(ToggleCommand))]
@@ -68,7 +68,7 @@ public sealed partial class TweakItemViewModel : ObservableObject
     {
         TweakState.Applied => "Active",
         TweakState.NotApplied => "Off",
-        TweakState.Unsupported => "Not supported on this PC",
+        TweakState.NotSupported => "Not supported on this PC",
         _ => "Checking…",
     });
 

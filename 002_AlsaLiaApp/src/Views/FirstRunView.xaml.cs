@@ -464,7 +464,7 @@ public partial class FirstRunView : UserControl
         {
             // Each tagged item starts 55 ms after the previous one: with a base of 70, the third
             // starts at 70 + 2 × 55 = 180 ms.
-            Motion.PlayEnter(item, slide: 10, duration: 360,
+            Motion.PlayEnter(item, offsetY: 10, ms: 360,
                 delayMs: baseDelayMs + index * 55);
             index++;
         }

@@ -23,8 +23,8 @@ public partial class GamesView : UserControl
             && this.IsLoaded)
         {
             Motion.PlayEnter(panel
-                , from: 10
-                , durationMs: 300
+                , offsetY: 10
+                , ms: 300
                 , delayMs: 0);
         }
     }

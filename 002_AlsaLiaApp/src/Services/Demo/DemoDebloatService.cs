@@ -44,7 +44,7 @@ internal sealed class DemoDebloatService : IDebloatService
     /// Always reports every requested app as removed with no errors, including apps not in the
     /// list. Cancellation throws part-way through, leaving the apps handled so far removed.
     /// </summary>
-    public async Task<(int removed, IReadOnlyList<string> errors)> RemoveAsync(IReadOnlyList<BloatApp> apps, IProgress<string>? progress = null, CancellationToken ct = default)
+    public async Task<(int Removed, IReadOnlyList<string> Failed)> RemoveAsync(IReadOnlyList<BloatApp> apps, IProgress<string>? progress = null, CancellationToken ct = default)
     {
         foreach (BloatApp a in apps)
         {

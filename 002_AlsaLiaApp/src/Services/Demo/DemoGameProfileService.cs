@@ -14,12 +14,12 @@ internal sealed class DemoGameProfileService : IGameProfileService, IAutoBoostPr
     private readonly object _gate = new();
     private readonly Dictionary<string, GameProfile> _profiles = new(StringComparer.OrdinalIgnoreCase)
     {
-        ["cs2"] = new GameProfile("cs2", Enabled: true, AskFirst: true, HighPerformancePower: true,
-            AppsToClose: new[] { "chrome", "Spotify" }, RestoreWhenGameCloses: true),
-        ["valorant"] = new GameProfile("valorant", Enabled: true, AskFirst: true, HighPerformancePower: true,
-            AppsToClose: System.Array.Empty<string>(), RestoreWhenGameCloses: true),
-        ["fortnite"] = new GameProfile("fortnite", Enabled: false, AskFirst: true, HighPerformancePower: false,
-            AppsToClose: new[] { "OneDrive" }, RestoreWhenGameCloses: true),
+        ["cs2"] = new GameProfile("cs2", Enabled: true, AskFirst: true, HighPriority: true, HighPerformancePower: true,
+            AppsToClose: new[] { "chrome", "Spotify" }),
+        ["valorant"] = new GameProfile("valorant", Enabled: true, AskFirst: true, HighPriority: true, HighPerformancePower: true,
+            AppsToClose: System.Array.Empty<string>()),
+        ["fortnite"] = new GameProfile("fortnite", Enabled: false, AskFirst: true, HighPriority: true, HighPerformancePower: false,
+            AppsToClose: new[] { "OneDrive" }),
     };
 
     /// <summary>
@@ -96,15 +96,15 @@ internal sealed class DemoGameProfileService : IGameProfileService, IAutoBoostPr
                 using var timeout = CancellationTokenSource.CreateLinkedTokenSource(ct);
                 timeout.CancelAfter(TimeSpan.FromSeconds(30));
                 var decision = await ConfirmBoost(game, timeout.Token).ConfigureAwait(false);
-                if (decision == BoostDecision.DisableForGame)
+                if (decision == BoostDecision.Never)
                 {
                     lock (_gate) _profiles[game.Id] = profile with { Enabled = false };
                     return;
                 }
-                if (decision == BoostDecision.Decline) return;
-                // AlwaysBoost stores AskFirst off and keeps the updated profile for the rest of
+                if (decision == BoostDecision.No) return;
+                // Always stores AskFirst off and keeps the updated profile for the rest of
                 // this session.
-                if (decision == BoostDecision.AlwaysBoost) lock (_gate) _profiles[game.Id] = profile = profile with { AskFirst = false };
+                if (decision == BoostDecision.Always) lock (_gate) _profiles[game.Id] = profile = profile with { AskFirst = false };
             }
 
             var parts = new List<string>();

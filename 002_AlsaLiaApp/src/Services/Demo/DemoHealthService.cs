@@ -26,7 +26,7 @@ internal sealed class DemoHealthService : ISystemHealthService
     public async Task<AntiCheatReadiness> CheckReadinessAsync(CancellationToken ct = default)
     {
         await Task.Delay(Random.Shared.Next(350, 700), ct);
-        return new AntiCheatReadiness(ReadinessState.Good, ReadinessState.Warn, ReadinessState.Good, ReadinessState.Good,
+        return new AntiCheatReadiness(ReadinessState.Yes, ReadinessState.No, ReadinessState.Yes, ReadinessState.Yes,
             false, false,
             "Secure Boot is off, so Riot Vanguard (Valorant) and FACEIT may refuse to start.");
     }
@@ -46,23 +46,23 @@ internal sealed class DemoHealthService : ISystemHealthService
             _ram = Walk(_ram, 10.6 + wave * 2.8, noise: 0.25, min: 8, max: 30);
             _gpuTemp = Walk(_gpuTemp, 48 + wave * 24, noise: 1.2, min: 35, max: 90);
             return Task.FromResult(new LiveStats(
-                Cpu: _cpu, RamUsed: _ram, RamTotal: 31.9,
-                Gpu: _gpu, GpuTemp: Math.Round(_gpuTemp), GpuPower: 2.1 + _gpu / 100 * 6.5, VramUsed: null));
+                CpuLoadPercent: _cpu, RamUsedGb: _ram, RamTotalGb: 31.9,
+                GpuLoadPercent: _gpu, GpuTempC: Math.Round(_gpuTemp), GpuVramUsedGb: null, CpuTempC: Math.Round(40 + _cpu * 0.4)));
         }
     }
 
     private static double Walk(double current, double target, double noise, double min, double max)
         => Math.Clamp(current + (target - current) * 0.35 + (Random.Shared.NextDouble() - 0.5) * noise, min, max);
 
-    public async Task<DriverStatus> CheckGpuDriverAsync(CancellationToken ct = default)
+    public async Task<DriverStatus?> CheckGpuDriverAsync(CancellationToken ct = default)
     {
         await Task.Delay(Random.Shared.Next(250, 500), ct);
         var released = DateTime.Today.AddDays(-120);
         return new DriverStatus(
-            Vendor: "NVIDIA", Name: "NVIDIA GeForce RTX 4070", Version: "566.14",
+            Vendor: "NVIDIA", GpuName: "NVIDIA GeForce RTX 4070", InstalledVersion: "566.14",
             DriverDate: released, AgeDays: 120,
-            IsOld: true, Latest: "572.16", DownloadUrl: "https://www.nvidia.com/en-us/drivers/",
-            PackageVetted: true, PackagePublished: DateTime.Today.AddDays(-9));
+            LikelyOutdated: true, LatestVersion: "572.16", DownloadUrl: "https://www.nvidia.com/en-us/drivers/",
+            CheckedOnline: true, LatestReleaseDate: DateTime.Today.AddDays(-9));
     }
 
     public async Task<IReadOnlyList<TweakDrift>> DetectDriftAsync(CancellationToken ct = default)

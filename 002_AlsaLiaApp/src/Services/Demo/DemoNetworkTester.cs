@@ -21,7 +21,7 @@ internal sealed class DemoNetworkTester : INetworkTester
         return new ConnectionQuality(
             Router: new PingStats("Your router", "192.168.1.1", count, count, 1, 2.4, 9, 1.8),
             Internet: new PingStats("Internet (Cloudflare)", "1.1.1.1", count, count - 1, 9, 12.6, 31, 4.2),
-            IsWireless: true, WiFi: "Intel(R) Wi-Fi 6E AX211 160MHz");
+            IsWifi: true, AdapterName: "Intel(R) Wi-Fi 6E AX211 160MHz");
     }
 
     public async Task<IReadOnlyList<PingStats>> TestRegionsAsync(IProgress<PingStats>? progress = null, CancellationToken ct = default)
@@ -39,7 +39,7 @@ internal sealed class DemoNetworkTester : INetworkTester
             await Task.Delay(Random.Shared.Next(120, 260), ct);
             // A region missing from the table falls back to 120 ms.
             double avg = fake.TryGetValue(r.Name, out var v) ? v : 120;
-            var s = new PingStats(r.Name, r.Host, 4, 4, Min: avg - 1.5, Avg: avg, Max: avg + 3, Jitter: 0.9);
+            var s = new PingStats(r.Name, r.Host, 4, 4, MinMs: avg - 1.5, AvgMs: avg, MaxMs: avg + 3, JitterMs: 0.9);
             list.Add(s);
             progress?.Report(s);
         }

@@ -41,7 +41,7 @@ internal sealed class DemoTweakRegistry : ITweakRegistry
                 ("registry", @"HKCU\Control Panel\Mouse\MouseSpeed", "1")),
             new DemoTweak(b, "graphics.hags", "Hardware-accelerated GPU scheduling",
                 "Lets the GPU manage its own memory scheduling, which can lower latency on modern GPUs.",
-                "Small, latency", TweakCategory.Graphics, RiskLevel.Advanced, false, restart: true, false,
+                "Small, latency", TweakCategory.Graphics, RiskLevel.Advanced, false, reboot: true, false,
                 ("registry", @"HKLM\SYSTEM\CurrentControlSet\Control\GraphicsDrivers\HwSchMode", "1")),
             new DemoTweak(b, "graphics.mpo", "Fullscreen optimizations off (per game)",
                 "Disables fullscreen optimizations for detected games, which helps some titles with stutter.",
@@ -69,7 +69,7 @@ internal sealed class DemoTweakRegistry : ITweakRegistry
                 ("registry", @"HKLM\SOFTWARE\Policies\Microsoft\Windows\DataCollection\AllowTelemetry", null)),
             new DemoTweak(b, "privacy.bg-apps", "Disable background apps",
                 "Prevents Store apps from running in the background when you are not using them.",
-                "Small, more free RAM", TweakCategory.Privacy, RiskLevel.Important, true, false, false,
+                "Small, more free RAM", TweakCategory.Privacy, RiskLevel.Advanced, true, false, false,
                 ("registry", @"HKCU\Software\Microsoft\Windows\CurrentVersion\BackgroundAccessApplications\GlobalUserDisabled", "0")),
         };
     }
@@ -122,27 +122,27 @@ internal sealed class DemoScanner : ISystemScanner
         bool launchersApplied = _tweaks.IsApplied("boot.launchers");
 
         var hw = new HardwareInfo(
-            Cpu: "AMD Ryzen 7 7800X3D 8-Core Processor", CpuCores: 8, CpuThreads: 16,
-            Gpu: "NVIDIA GeForce RTX 4070 SUPER", GpuDriver: "560.94",
+            CpuName: "AMD Ryzen 7 7800X3D 8-Core Processor", CpuCores: 8, CpuThreads: 16,
+            GpuName: "NVIDIA GeForce RTX 4070 SUPER", GpuDriverVersion: "560.94",
             GpuDriverDate: DateTime.Today.AddDays(-212),
-            RamGb: 32, RamSpeedMHz: 4800, RamRatedMHz: 6000,
-            Windows: "Windows 11 Pro", WindowsBuild: "26100.2605",
-            RefreshHz: refreshApplied ? 165 : 60, MaxRefreshHz: 165,
-            Resolution: "2560 × 1440", ActivePowerPlan: powerApplied ? "Ultimate Performance" : "Balanced");
+            RamGb: 32, RamSpeedMhz: 4800, RamRatedSpeedMhz: 6000,
+            OsName: "Windows 11 Pro", OsBuild: "26100.2605",
+            CurrentRefreshHz: refreshApplied ? 165 : 60, MaxRefreshHz: 165,
+            Resolution: "2560 × 1440", PowerPlanName: powerApplied ? "Ultimate Performance" : "Balanced");
 
         var findings = new List<ScanFinding>();
         if (!refreshApplied)
         {
             findings.Add(new ScanFinding("display.refresh", "Monitor runs at 60 Hz but supports 165 Hz",
                 "You are seeing less than half of the frames your monitor can show. This is the single biggest smoothness win.",
-                FindingSeverity.Flaw, 18, "graphics.refresh"));
+                FindingSeverity.Critical, 18, "graphics.refresh"));
         }
-        findings.Add(new ScanFinding("ram.xmp", $"RAM runs at {hw.RamSpeedMHz} MHz, rated for {hw.RamRatedMHz} MHz",
+        findings.Add(new ScanFinding("ram.xmp", $"RAM runs at {hw.RamSpeedMhz} MHz, rated for {hw.RamRatedSpeedMhz} MHz",
             "XMP/EXPO is disabled in your BIOS. Enabling it can raise 1% lows noticeably in CPU-bound games.",
-            FindingSeverity.Warning, 10, LinkUrl: "https://www.intel.com/content/www/us/en/gaming/extreme-memory-profile-xmp.html"));
+            FindingSeverity.Warning, 10, GuideUrl: "https://www.intel.com/content/www/us/en/gaming/extreme-memory-profile-xmp.html"));
         findings.Add(new ScanFinding("gpu.driver", "GPU driver is 7 months old",
             "Newer drivers often include game-specific fixes and performance improvements.",
-            FindingSeverity.Warning, 6, LinkUrl: "https://www.nvidia.com/Download/index.aspx"));
+            FindingSeverity.Warning, 6, GuideUrl: "https://www.nvidia.com/Download/index.aspx"));
         if (!powerApplied)
         {
             findings.Add(new ScanFinding("power.plan", "Balanced power plan is active",
@@ -258,10 +258,10 @@ internal sealed class DemoBenchmarkService : IBenchmarkService
         // sample is kept; with 5000 samples step is 2 and every other one is kept.
         int step = Math.Max(1, sampled.Count / 2000);
         var result = new BenchmarkResult(
-            Label: label, TakenAt: DateTimeOffset.Now, Duration: duration,
-            Fps: 1000.0 / avg, P1: P(0.01), P01: P(0.001),
-            AvgFrameTimeMs: avg, FrameTimeStdDevMs: stddev,
-            FrameTimesMs: sampled.Where((_, i) => i % step == 0).ToList());
+            Label: label, RunAt: DateTimeOffset.Now, Duration: duration,
+            AvgFps: 1000.0 / avg, OnePercentLowFps: P(0.01), PointOnePercentLowFps: P(0.001),
+            FrametimeAvgMs: avg, FrametimeStdDevMs: stddev,
+            FrametimesMs: sampled.Where((_, i) => i % step == 0).ToList());
         return result;
     }
 }

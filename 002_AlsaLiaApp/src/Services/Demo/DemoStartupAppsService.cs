@@ -26,20 +26,20 @@ internal sealed class DemoStartupAppsService : IStartupAppsService
         _backups = backups;
         _entries = new List<StartupEntry>
         {
-            Mk(Registry32,      "Adobe Creative Cloud",  @"""C:\Program Files (x86)\Adobe\Adobe Creative Cloud\ACC\Creative Cloud.exe"" --showwindow=false --onOSstartup=true",                false),
-            Mk(Registry,        "Discord",               @"C:\Users\DemoUser\AppData\Local\Discord\Update.exe --processStart Discord.exe",                                                          true),
-            Mk(Registry,        "EADM",                  @"""C:\Program Files\Electronic Arts\EA Desktop\EA Desktop\EADesktop.exe"" -silent",                                                       false),
-            Mk(Registry,        "EpicGamesLauncher",     @"""C:\Program Files (x86)\Epic Games\Launcher\Portal\Binaries\Win64\EpicGamesLauncher.exe"" -silent",                                    true),
-            Mk(Folder,          "Logitech G HUB",        @"C:\Users\DemoUser\AppData\Roaming\Microsoft\Windows\Start Menu\Programs\Startup\Logitech G HUB.lnk",                                     true),
-            Mk(Registry,        "OneDrive",              @"""C:\Program Files\Microsoft OneDrive\OneDrive.exe"" /background",                                                                      true),
-            Mk(RegistryMachine, "RtkAudUService",        @"""C:\Windows\System32\DriverStore\FileRepository\realtekservice.inf_amd64_5d6f0a2b\RtkAudUService64.exe"" -background",                  true),
-            Mk(RegistryMachine, "Riot Vanguard",         @"""C:\Program Files\Riot Vanguard\vgtray.exe""",                                                                                          true,
-                protection: Advisory, why: "Riot Vanguard's tray app (VALORANT / League anti-cheat). " +
+            Mk(HklmRunWow6432,  "Adobe Creative Cloud",  @"""C:\Program Files (x86)\Adobe\Adobe Creative Cloud\ACC\Creative Cloud.exe"" --showwindow=false --onOSstartup=true",                false),
+            Mk(HkcuRun,         "Discord",               @"C:\Users\DemoUser\AppData\Local\Discord\Update.exe --processStart Discord.exe",                                                          true),
+            Mk(HkcuRun,         "EADM",                  @"""C:\Program Files\Electronic Arts\EA Desktop\EA Desktop\EADesktop.exe"" -silent",                                                       false),
+            Mk(HkcuRun,         "EpicGamesLauncher",     @"""C:\Program Files (x86)\Epic Games\Launcher\Portal\Binaries\Win64\EpicGamesLauncher.exe"" -silent",                                    true),
+            Mk(UserStartupFolder, "Logitech G HUB",        @"C:\Users\DemoUser\AppData\Roaming\Microsoft\Windows\Start Menu\Programs\Startup\Logitech G HUB.lnk",                                     true),
+            Mk(HkcuRun,         "OneDrive",              @"""C:\Program Files\Microsoft OneDrive\OneDrive.exe"" /background",                                                                      true),
+            Mk(HklmRun,         "RtkAudUService",        @"""C:\Windows\System32\DriverStore\FileRepository\realtekservice.inf_amd64_5d6f0a2b\RtkAudUService64.exe"" -background",                  true),
+            Mk(HklmRun,         "Riot Vanguard",         @"""C:\Program Files\Riot Vanguard\vgtray.exe""",                                                                                          true,
+                protection: Warn, why: "Riot Vanguard's tray app (VALORANT / League anti-cheat). " +
                     "Turning it off doesn't remove Vanguard, but you may miss its restart prompts and see VAN errors until you reboot."),
-            Mk(Registry,        "Spotify",               @"""C:\Users\DemoUser\AppData\Roaming\Spotify\Spotify.exe"" --autostart --minimized",                                                      false),
-            Mk(Registry,        "Steam",                 @"""C:\Program Files (x86)\Steam\steam.exe"" -silent",                                                                                    true),
-            Mk(Registry,        "Microsoft Teams",       @"""C:\Users\DemoUser\AppData\Local\Microsoft\Teams\Update.exe"" --processStart ""Teams.exe"" --process-start-args ""--system-initiated""", false),
-            Mk(RegistryMachine, "Windows Security notification icon", @"%windir%\system32\SecurityHealthSystray.exe",                                                                       true,
+            Mk(HkcuRun,         "Spotify",               @"""C:\Users\DemoUser\AppData\Roaming\Spotify\Spotify.exe"" --autostart --minimized",                                                      false),
+            Mk(HkcuRun,         "Steam",                 @"""C:\Program Files (x86)\Steam\steam.exe"" -silent",                                                                                    true),
+            Mk(HkcuRun,         "Microsoft Teams",       @"""C:\Users\DemoUser\AppData\Local\Microsoft\Teams\Update.exe"" --processStart ""Teams.exe"" --process-start-args ""--system-initiated""", false),
+            Mk(HklmRun,         "Windows Security notification icon", @"%windir%\system32\SecurityHealthSystray.exe",                                                                       true,
                 protection: Blocked, why: "Part of Windows Security. It shows virus and firewall alerts, so AlsaLia never turns it off."),
         };
 
@@ -94,7 +94,7 @@ internal sealed class DemoStartupAppsService : IStartupAppsService
             if (i < 0) return TweakResult.Fail("This startup entry no longer exists.");
 
             var e = _entries[i];
-            // Blocked only stops turning an entry off; enabling it, or any change to an Advisory
+            // Blocked only stops turning an entry off; enabling it, or any change to a Warn
             // entry, still goes through.
             if (!enabled && e.Protection == Blocked)
                 return TweakResult.Fail(e.ProtectionReason ?? "This entry is protected.");
@@ -106,16 +106,16 @@ internal sealed class DemoStartupAppsService : IStartupAppsService
                 // the state before the first one.
                 _original[id] = e.IsEnabled;
 
-                // Follows RequiresAdmin from Mk, so Registry and Folder map to HKCU and every
+                // Follows RequiresAdmin from Mk, so HkcuRun and UserStartupFolder map to HKCU and every
                 // other source to HKLM.
                 var hive = e.RequiresAdmin ? "HKLM" : "HKCU";
                 var bucket = e.Source switch
                 {
-                    Folder or FolderCommon => "StartupFolder",
-                    Registry32 => "Run32",
+                    UserStartupFolder or CommonStartupFolder => "StartupFolder",
+                    HklmRunWow6432 => "Run32",
                     _ => "Run",
                 };
-                // Example: Registry32 "Adobe Creative Cloud" gives
+                // Example: HklmRunWow6432 "Adobe Creative Cloud" gives
                 // HKLM\Software\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\Run32\Adobe
                 // Creative Cloud.
                 var key = $@"{hive}\Software\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\{bucket}\{e.Name}";
@@ -136,5 +136,5 @@ internal sealed class DemoStartupAppsService : IStartupAppsService
     internal static StartupEntry Mk(StartupSource src, string name, string cmd, bool on,
                                     StartupProtection protection = StartupProtection.None, string? why = null) =>
         new($"startup.{src}.{name}", name, cmd, src, on,
-            RequiresAdmin: src is not (Registry or Folder), protection, why);
+            RequiresAdmin: src is not (HkcuRun or UserStartupFolder), protection, why);
 }
