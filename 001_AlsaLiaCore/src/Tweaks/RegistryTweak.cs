@@ -92,7 +92,7 @@ public class RegistryTweak : TweakBase
         var backedUp = Backups.GetFor(Id).Select(b => b.Target).ToHashSet(StringComparer.OrdinalIgnoreCase);
         // Values are all read and backed up before any write, so ComputeDesired sees the originals
         // and a throw while reading leaves the registry untouched.
-        var planned = new List<(RegistrySetting S, object? Desired)>();
+        var planned = new List<(RegistrySetting S, object Desired)>();
         foreach (var s in settings)
         {
             ct.ThrowIfCancellationRequested();
