@@ -50,9 +50,7 @@ public partial class App : Application
                 Log.Error("Start-up failed", ex);
                 // Attaches only to an already trusted folder; the error window says whether a log exists.
                 Log.EnableFileOutput();
-                string message = Loc.T("Something went wrong while connecting to your system. Nothing on your PC was changed.")
-                    + "\n\n" + Loc.F("Details: {0}", Loc.T(ex.Message));
-                if (!StartupErrorWindow.AskOpenDemo(message))
+                if (!StartupErrorWindow.AskOpenDemo(FailureMessage(ex)))
                 {
                     Shutdown(1);
                     return;
@@ -64,7 +62,7 @@ public partial class App : Application
                 catch (Exception demoEx)
                 {
                     Log.Error("Demo start-up failed", demoEx);
-                    StartupErrorWindow.AskOpenDemo(Loc.F("Details: {0}", Loc.T(demoEx.Message)), allowDemo: false);
+                    StartupErrorWindow.AskOpenDemo(FailureMessage(demoEx), allowDemo: false);
                     Shutdown(1);
                     return;
                 }
@@ -83,6 +81,11 @@ public partial class App : Application
         if (isDemo)
             _services.Toasts.Show("Demo mode", "Showing sample data – nothing on this PC will be changed.");
     }
+
+    /// <summary>The start-up error text; the data-folder messages translate by pattern.</summary>
+    private static string FailureMessage(Exception ex) =>
+        Loc.T("Something went wrong while connecting to your system. Nothing on your PC was changed.")
+        + "\n\n" + Loc.F("Details: {0}", Loc.T(ex.Message));
 
     private void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
     {
