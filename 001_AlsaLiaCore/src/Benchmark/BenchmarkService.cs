@@ -140,59 +140,6 @@ public sealed class BenchmarkService : IBenchmarkService
         if (frames.Count == 0)
             throw new InvalidOperationException("The benchmark did not complete any frames.");
 
-        double totalMs = frames.Sum();
-        double avgMs = totalMs / frames.Count;
-        // This is the population variance, divided by n rather than n - 1.
-        double variance = frames.Sum(f => (f - avgMs) * (f - avgMs)) / frames.Count;
-
-        var sorted = frames.ToArray();
-        Array.Sort(sorted);
-
-        return new BenchmarkResult(
-            Label: label,
-            RunAt: DateTimeOffset.Now,
-            Duration: TimeSpan.FromMilliseconds(totalMs),
-            AvgFps: frames.Count / (totalMs / 1000.0),
-            OnePercentLowFps: 1000.0 / SlowestMean(sorted, 0.01),
-            PointOnePercentLowFps: 1000.0 / SlowestMean(sorted, 0.001),
-            FrametimeAvgMs: avgMs,
-            FrametimeStdDevMs: Math.Sqrt(variance),
-            FrametimesMs: Downsample(frames, MaxGraphPoints));
-    }
-
-    /// <summary>Mean frame time over the slowest <paramref name="fraction"/> of frames (at least one frame).</summary>
-    private static double SlowestMean(double[] sorted, double fraction)
-    {
-        // Rounding up with a minimum of one keeps tiny runs from dividing by zero.
-        int take = Math.Clamp((int)Math.Ceiling(sorted.Length * fraction), 1, sorted.Length);
-        double sum = 0;
-        for (int i = sorted.Length - take; i < sorted.Length; i++)
-            sum += sorted[i];
-        return sum / take;
-    }
-
-    /// <summary>
-    /// Per-bucket maximum rather than an average: a one-frame hitch shorter than the bucket has to
-    /// survive the decimation, or the graph would cover up exactly what it exists to show.
-    /// </summary>
-    private static IReadOnlyList<double> Downsample(List<double> data, int maxPoints)
-    {
-        if (data.Count <= maxPoints)
-            return data.ToArray();
-        var result = new double[maxPoints];
-        // The buckets have fractional widths, so their edges are spread across the data without
-        // gaps or overlap. Example: 3,000 points into 2,000 buckets gives widths of 1 or 2.
-        double bucket = (double)data.Count / maxPoints;
-        for (int i = 0; i < maxPoints; i++)
-        {
-            int from = (int)(i * bucket);
-            int to = Math.Min(data.Count, (int)((i + 1) * bucket));
-            // Starting at 0 is enough because frame times are never negative.
-            double max = 0;
-            for (int j = from; j < to; j++)
-                if (data[j] > max) max = data[j];
-            result[i] = Math.Round(max, 4);
-        }
-        return result;
+        return BenchmarkStats.Build(label, DateTimeOffset.Now, frames, MaxGraphPoints);
     }
 }

@@ -36,8 +36,8 @@ public static partial class StringsNb
         Add(d, "Check again", "Sjekk igjen");
         Add(d, "PresentMon download page", "nedlastingssiden for PresentMon");
         // A duplicate of the core benchmark error text, so this entry is ignored.
-        Add(d, "PresentMon not found. Place PresentMon.exe in the tools folder next to TalteVex.exe.",
-            "Fant ikke PresentMon. Legg PresentMon.exe i tools-mappen ved siden av TalteVex.exe.");
+        Add(d, "PresentMon not found. Place PresentMon.exe in the tools folder next to AlsaLia.exe.",
+            "Fant ikke PresentMon. Legg PresentMon.exe i tools-mappen ved siden av AlsaLia.exe.");
         Add(d, "GAME", "SPILL");
         Add(d, "Refresh the list of running games", "Oppdater listen over spill som kjører");
         Add(d, "Start your game and play a consistent scene, e.g. a practice range, for the whole capture.",

@@ -565,8 +565,8 @@ public static partial class StringsNb
         Add(d, "After", "Etter");
         // The same key is registered again on the benchmark page, but this earlier entry is the
         // one that is kept.
-        Add(d, "PresentMon not found. Place PresentMon.exe in the tools folder next to TalteVex.exe.",
-            "Fant ikke PresentMon. Legg PresentMon.exe i tools-mappen ved siden av TalteVex.exe.");
+        Add(d, "PresentMon not found. Place PresentMon.exe in the tools folder next to AlsaLia.exe.",
+            "Fant ikke PresentMon. Legg PresentMon.exe i tools-mappen ved siden av AlsaLia.exe.");
         Add(d, "That process name is not valid.", "Prosessnavnet er ikke gyldig.");
         Add(d, "PresentMon could not be started.", "PresentMon kunne ikke startes.");
         Add(d, "PresentMon stopped before capturing any frames.", "PresentMon stoppet før noen bilder ble registrert.");
