@@ -95,6 +95,22 @@ public static class FeatureTweaks
                 RegistrySetting.Dword(Lm, @"SYSTEM\CurrentControlSet\Control\PriorityControl",
                     "Win32PrioritySeparation", 38, 2)),
 
+            // An absent AutoGameModeEnabled means Game Mode is on, the Windows default.
+            new RegistryTweak(backups, new TweakInfo("gaming.game-mode-on",
+                "Turn on Game Mode",
+                "Lets Windows prioritize the game you're playing and pause Windows Update installs and notifications while you play.",
+                "Small, mostly on busy systems",
+                TweakCategory.Gaming, RiskLevel.Safe),
+                RegistrySetting.Dword(Cu, @"Software\Microsoft\GameBar", "AutoGameModeEnabled", 1, 1)),
+
+            // Game Bar capture is on by default; background recording ("record what happened") is off.
+            new RegistryTweak(backups, new TweakInfo("gaming.game-dvr-off",
+                "Turn off background recording",
+                "Disables Xbox Game Bar background capture, which constantly records gameplay and costs GPU and disk time.",
+                "Small–medium on weaker GPUs",
+                TweakCategory.Gaming, RiskLevel.Safe),
+                RegistrySetting.Dword(Cu, @"System\GameConfigStore", "GameDVR_Enabled", 0, 1),
+                RegistrySetting.Dword(Cu, @"Software\Microsoft\Windows\CurrentVersion\GameDVR", "AppCaptureEnabled", 0, 0)),
 
             // Sticky Keys / Filter Keys / Toggle Keys shortcut flags.
             new RegistryTweak(backups, new TweakInfo("gaming.sticky-keys-shortcut-off",
