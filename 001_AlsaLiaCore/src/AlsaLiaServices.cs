@@ -15,7 +15,7 @@ using AlsaLia.Core.Tweaks;
 namespace AlsaLia.Core;
 
 /// <summary>Aggregates core services for a UI app.</summary>
-public sealed partial class AlsaLiaServices
+public sealed class AlsaLiaServices
 {
     public required ITweakRegistry Tweaks { get; init; }
     public required IBackupStore Backups { get; init; }
@@ -34,6 +34,10 @@ public sealed partial class AlsaLiaServices
     public INetworkTester? Network { get; init; }
     public IDebloatService? Debloat { get; init; }
     public IBiosService? Bios { get; init; }
+
+    /// <summary>Data folder under C:\ProgramData\AlsaLia (shared across all users).</summary>
+    public static string DataFolder =>
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "AlsaLia");
 
     /// <summary>Creates services with default DataFolder-backed stores.</summary>
     public static AlsaLiaServices CreateDefault()
