@@ -71,8 +71,10 @@ public partial class App : Application
             }
         }
 
-        _services = new AppServices(core, isDemo, reason);
-        var window = new MainWindow { DataContext = new MainViewModel(_services) };
+        var services = new AppServices(core, isDemo, reason);
+        var window = new MainWindow { DataContext = new MainViewModel(services) };
+        // From here the shell is up, so UI errors become toasts instead of the fatal error.
+        _services = services;
         MainWindow = window;
         // From here the app ends with the shell, even while a game note or boost prompt is open.
         ShutdownMode = ShutdownMode.OnMainWindowClose;
