@@ -76,13 +76,13 @@ public static class Reg
 
     private static bool Fits32(long v) => v is >= int.MinValue and <= uint.MaxValue;
 
-    /// <summary>Text form of a value for a backup (invariant culture).</summary>
+    /// <summary>Text form of a value for a backup (invariant culture); binary as hex pairs, "03-00-…".</summary>
     public static string Serialize(object value, RegistryValueKind kind) => kind switch
     {
         RegistryValueKind.DWord or RegistryValueKind.QWord => Convert.ToString(value, CultureInfo.InvariantCulture)!,
         RegistryValueKind.String or RegistryValueKind.ExpandString => (string)value,
         RegistryValueKind.MultiString => JsonSerializer.Serialize((string[])value),
-        RegistryValueKind.Binary => Convert.ToBase64String((byte[])value),
+        RegistryValueKind.Binary => BitConverter.ToString((byte[])value),
         _ => throw new NotSupportedException($"Registry value kind {kind} can't be backed up."),
     };
 
@@ -93,7 +93,7 @@ public static class Reg
         RegistryValueKind.QWord => long.Parse(text, CultureInfo.InvariantCulture),
         RegistryValueKind.String or RegistryValueKind.ExpandString => text,
         RegistryValueKind.MultiString => JsonSerializer.Deserialize<string[]>(text) ?? [],
-        RegistryValueKind.Binary => Convert.FromBase64String(text),
+        RegistryValueKind.Binary => Convert.FromHexString(text.Replace("-", "")),
         _ => throw new NotSupportedException($"Registry value kind {kind} can't be restored."),
     };
 }
