@@ -118,7 +118,7 @@ internal static class DriverUpdateChecker
     private static HttpClient CreateHttp()
     {
         var http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
-        http.DefaultRequestHeaders.UserAgent.ParseAdd("AlsaLiaBoost/0.4");
+        http.DefaultRequestHeaders.UserAgent.ParseAdd("AlsaLia");
         return http;
     }
 }

@@ -133,8 +133,7 @@ public sealed partial class StartupAppsService(IBackupStore backups) : IStartupA
             {
                 if (Refusal(entry.Source) is { } refused) return refused;
                 // Blocked only stops turning an entry off; turning it back on always goes through.
-                var (level, reason) = Protection(entry.Name, entry.Command);
-                if (!enable && level == StartupProtection.Blocked) return TweakResult.Fail(reason!);
+                if (!enable && entry.Protection == StartupProtection.Blocked) return TweakResult.Fail(entry.ProtectionReason!);
                 if (Approved(entry.Source, ValueName(entry)) is not (var hive, var path, var name))
                     return TweakResult.Fail("Unknown startup entry");
                 lock (_gate)

@@ -103,14 +103,14 @@ public static class FeatureTweaks
                 TweakCategory.Gaming, RiskLevel.Safe),
                 RegistrySetting.Dword(Cu, @"Software\Microsoft\GameBar", "AutoGameModeEnabled", 1, 1)),
 
-            // Game Bar capture is on by default; background recording ("record what happened") is off.
+            // Both values count as on when absent: Game Bar capture is on by default.
             new RegistryTweak(backups, new TweakInfo("gaming.game-dvr-off",
                 "Turn off background recording",
                 "Disables Xbox Game Bar background capture, which constantly records gameplay and costs GPU and disk time.",
                 "Small–medium on weaker GPUs",
                 TweakCategory.Gaming, RiskLevel.Safe),
                 RegistrySetting.Dword(Cu, @"System\GameConfigStore", "GameDVR_Enabled", 0, 1),
-                RegistrySetting.Dword(Cu, @"Software\Microsoft\Windows\CurrentVersion\GameDVR", "AppCaptureEnabled", 0, 0)),
+                RegistrySetting.Dword(Cu, @"Software\Microsoft\Windows\CurrentVersion\GameDVR", "AppCaptureEnabled", 0, 1)),
 
             // Sticky Keys / Filter Keys / Toggle Keys shortcut flags.
             new RegistryTweak(backups, new TweakInfo("gaming.sticky-keys-shortcut-off",
