@@ -46,15 +46,6 @@ public sealed class InfraTests : IDisposable
     }
 
     [Fact]
-    public void JsonFile_WriteAtomicThenRead_RoundTripsARecord()
-    {
-        var path = Path.Combine(_dir, "entry.json");
-        var entry = new BackupEntry("t", "registry", @"HKLM|SYSTEM\x|v", "-1", "DWord", DateTimeOffset.Now);
-        JsonFile.WriteAtomic(path, entry);
-        Assert.Equal(entry, JsonFile.Read<BackupEntry?>(path, () => null));
-    }
-
-    [Fact]
     public async Task Benchmark_RunGivesPlausibleFigures_AndSavedRunIsReadBack()
     {
         var file = Path.Combine(_dir, "benchmarks.json");

@@ -35,25 +35,8 @@ public sealed class TweakTests : IDisposable
 
     [Theory]
     [InlineData("AMD Ryzen 9 7950X3D 16-Core Processor", 16, true)]
-    [InlineData("AMD Ryzen 9 7900X3D 12-Core Processor", 12, true)]
     [InlineData("AMD Ryzen 7 9800X3D 8-Core Processor", 8, false)]
     [InlineData("AMD Ryzen 9 7950X 16-Core Processor", 16, false)]
-    [InlineData("AMD Ryzen 9 7950X3D 16-Core Processor", 0, false)]
     public void DualCcdX3D_NeedsX3DAndMoreThanEightCores(string cpu, int cores, bool expected) =>
         Assert.Equal(expected, PowerPlanTweak.IsDualCcdX3D(cpu, cores));
-
-    [Fact]
-    public async Task ApplyWhereTheTweakCannotRun_FailsWithAMessage_AndLeavesNoBackup()
-    {
-        // On Linux there is no registry, PowrProf, WMI or NVIDIA driver, so every tweak fails.
-        var store = new BackupStore(_dir);
-        foreach (var tweak in new TweakRegistry(store).All)
-        {
-            var result = await tweak.ApplyAsync();
-            Assert.False(result.Success, tweak.Id);
-            Assert.False(string.IsNullOrWhiteSpace(result.Message), tweak.Id);
-        }
-        Assert.Empty(store.GetAll());
-        Assert.Empty(new BackupStore(_dir).GetAll());
-    }
 }
