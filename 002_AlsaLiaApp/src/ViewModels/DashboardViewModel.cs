@@ -141,8 +141,10 @@ public sealed partial class DashboardViewModel : PageViewModel
         var h = report.Hardware;
         Hardware.Clear();
         Hardware.Add(new HardwareTileViewModel("CPU", h.CpuName, Loc.F("{0} cores · {1} threads", h.CpuCores, h.CpuThreads), false));
-        // Falls back to the raw driver version when NvidiaDisplayVersion returns null.
-        var displayDriver = SystemHealthService.NvidiaDisplayVersion(h.GpuDriverVersion) ?? h.GpuDriverVersion;
+        // Only NVIDIA drivers are converted; others, and a version NvidiaDisplayVersion can't read, show raw.
+        var isNvidia = h.GpuName.Contains("NVIDIA", StringComparison.OrdinalIgnoreCase)
+                    || h.GpuName.Contains("GeForce", StringComparison.OrdinalIgnoreCase);
+        var displayDriver = (isNvidia ? SystemHealthService.NvidiaDisplayVersion(h.GpuDriverVersion) : null) ?? h.GpuDriverVersion;
         Hardware.Add(new HardwareTileViewModel("GPU", h.GpuName, Loc.F("Driver {0}", displayDriver), false));
         Hardware.Add(new HardwareTileViewModel("RAM",
             h.RamGb.ToString("0.#", CultureInfo.CurrentCulture) + " GB",

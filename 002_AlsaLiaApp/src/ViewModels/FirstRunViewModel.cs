@@ -556,8 +556,8 @@ public sealed partial class FirstRunViewModel : ObservableObject
             Candidates.Clear();
             for (var i = 0; i < safe.Count; i++)
             {
-                // Already-applied tweaks are done – nothing for the wizard to do there.
-                if (states[i] is TweakState.Applied or TweakState.Mismatch)
+                // Already-applied tweaks are done, and ones this PC can't take – nothing for the wizard to do there.
+                if (states[i] is TweakState.Applied or TweakState.Mismatch or TweakState.NotSupported)
                 {
                     continue;
                 }

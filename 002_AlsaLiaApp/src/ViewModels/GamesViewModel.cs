@@ -358,7 +358,11 @@ public sealed partial class GamesViewModel : PageViewModel
                 await Task.Delay(400);
                 var p = _profiles?.GetProfiles().FirstOrDefault(x => x.GameId == game.Id);
                 var item = Games.FirstOrDefault(g => g.Game.Id == game.Id);
-                if (p is not null && item is not null) item.Update(p);
+                if (p is not null && item is not null)
+                {
+                    item.Update(p);
+                    RecountEnabled();
+                }
             });
 
             Toasts.Show(decision == BoostDecision.Always
