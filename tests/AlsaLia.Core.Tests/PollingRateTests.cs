@@ -39,7 +39,7 @@ public class PollingRateTests
     {
         Assert.StartsWith("Too slow for gaming", PollingAdvice.For(125, 144, 16));
         Assert.StartsWith("Great: 1000 Hz", PollingAdvice.For(1000, 144, 16));
-        Assert.Contains("{0} Hz monitor", PollingAdvice.For(8000, 144, 16));
+        Assert.Contains("On a 144 Hz monitor", PollingAdvice.For(8000, 144, 16));
         Assert.Contains("On this CPU", PollingAdvice.For(8000, 360, 8));
         Assert.StartsWith("Very high rate, fine on this PC", PollingAdvice.For(8000, 360, 16));
     }

@@ -103,9 +103,10 @@ public sealed class BiosService : IBiosService
         // The slowest stick sets the speed, since mixed sticks run at the lowest common clock.
         // Sticks reporting 0 are ignored, and with none left the speed is 0.
         int speed = sticks.Select(s => ToInt(s["ConfiguredClockSpeed"])).Where(v => v > 0).DefaultIfEmpty(0).Min();
-        // The speed test also catches DDR5 whose type field reads 0 or something else; only the
-        // first stick's type is looked at.
-        bool ddr5 = sticks.Select(s => ToInt(s["SMBIOSMemoryType"])).FirstOrDefault() == 34 || speed >= 4000;
+        // The speed test also catches DDR5 whose type field reads 0 or something else, but not a
+        // stick that says DDR4 (26); only the first stick's type is looked at.
+        int type = sticks.Select(s => ToInt(s["SMBIOSMemoryType"])).FirstOrDefault();
+        bool ddr5 = type == 34 || (type != 26 && speed >= 4000);
         var steps = BiosGuides.Steps("xmp", brand, amd);
 
         if (speed <= 0)
@@ -148,7 +149,7 @@ public sealed class BiosService : IBiosService
         // 256 MB window.
         ulong best = 0;
         bool found = false;
-        foreach (var v in Wmi("SELECT DeviceID, PNPDeviceID, AdapterRAM FROM Win32_VideoController"))
+        foreach (var v in Wmi("SELECT Name, DeviceID, PNPDeviceID, AdapterRAM FROM Win32_VideoController"))
         {
             string pnp = Str(v["PNPDeviceID"]);
             // Only NVIDIA, AMD and Intel PCI vendor ids count as possible graphics cards; any
@@ -157,6 +158,13 @@ public sealed class BiosService : IBiosService
                           || pnp.StartsWith(@"PCI\VEN_1002", StringComparison.OrdinalIgnoreCase)
                           || pnp.StartsWith(@"PCI\VEN_8086", StringComparison.OrdinalIgnoreCase);
             if (!dedicated) continue;
+            // AMD counts only with a Radeon RX or Radeon Pro name; a plain Radeon is the
+            // processor's built-in graphics.
+            string name = Str(v["Name"]);
+            if (pnp.StartsWith(@"PCI\VEN_1002", StringComparison.OrdinalIgnoreCase)
+                && !name.Contains("Radeon RX", StringComparison.OrdinalIgnoreCase)
+                && !name.Contains("Radeon Pro", StringComparison.OrdinalIgnoreCase))
+                continue;
 
             // Quotes are stripped because the id is pasted straight into a WQL string literal.
             string id = Str(v["DeviceID"]).Replace("'", "");

@@ -320,9 +320,9 @@ public sealed class CleanupService : ICleanupService
                 return 0; // path component swapped outside the allowed folder
 
             var cutoff = DateTime.UtcNow - MinAge;
-            // Directories are checked only by last write, since removing their last child updates
-            // it but creation time says nothing about recent use.
-            if (FileHandles.GetTimes(h) is not { } times || times.lastWrite >= cutoff || (!expectDirectory && times.creation >= cutoff))
+            // Directories are checked only by creation time, since removing their last child
+            // updates their last write in the same run.
+            if (FileHandles.GetTimes(h) is not { } times || times.creation >= cutoff || (!expectDirectory && times.lastWrite >= cutoff))
                 return 0; // touched since analysis
 
             long size = 0;

@@ -130,8 +130,8 @@ public sealed class SystemHealthService : ISystemHealthService
         catch
         {
             // registryEnabled is necessary but not sufficient: it says Memory
-            // Integrity is configured, not that it is running.
-            return (ReadinessState.Unknown, registryEnabled ? ReadinessState.Yes : ReadinessState.No, false);
+            // Integrity is configured, not that it is running, so it stays unknown.
+            return (ReadinessState.Unknown, registryEnabled ? ReadinessState.Unknown : ReadinessState.No, false);
         }
     }
 

@@ -87,7 +87,7 @@ public static class PollingAdvice
         1000 => "Great: 1000 Hz is the standard for gaming. Going higher only helps a little, mostly on 240 Hz+ monitors.",
         2000 => "Great. A good balance between smoothness and CPU use.",
         _ when cpuThreads < 12 || monitorHz < 240 => monitorHz < 240
-            ? "Very high rate. On a {0} Hz monitor the gain over 1000–2000 Hz is small. If you notice stutter or high CPU use in games, set 2000–4000 Hz in your mouse software."
+            ? string.Format(System.Globalization.CultureInfo.InvariantCulture, "Very high rate. On a {0} Hz monitor the gain over 1000–2000 Hz is small. If you notice stutter or high CPU use in games, set 2000–4000 Hz in your mouse software.", monitorHz)
             : "Very high rate. On this CPU the gain over 1000–2000 Hz is small. If you notice stutter or high CPU use in games, set 2000–4000 Hz in your mouse software.",
         _ => "Very high rate, fine on this PC. If a CPU-heavy game ever stutters, try 4000 Hz in your mouse software.",
     };

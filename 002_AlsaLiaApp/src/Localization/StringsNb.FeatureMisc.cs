@@ -139,9 +139,6 @@ public static partial class StringsNb
         Add(d, "Great: 1000 Hz is the standard for gaming. Going higher only helps a little, mostly on 240 Hz+ monitors.",
             "Supert: 1000 Hz er standarden for gaming. Høyere hjelper bare litt, mest på skjermer med 240 Hz eller mer.");
         Add(d, "Great. A good balance between smoothness and CPU use.", "Supert. En god balanse mellom jevnhet og CPU-bruk.");
-        // The monitor's refresh rate is filled in as {0}, while the polling ranges are fixed text.
-        Add(d, "Very high rate. On a {0} Hz monitor the gain over 1000–2000 Hz is small. If you notice stutter or high CPU use in games, set 2000–4000 Hz in your mouse software.",
-            "Veldig høy polling. På en {0} Hz-skjerm er gevinsten over 1000–2000 Hz liten. Merker du hakking eller høy CPU-bruk i spill, sett 2000–4000 Hz i museprogramvaren.");
         Add(d, "Very high rate. On this CPU the gain over 1000–2000 Hz is small. If you notice stutter or high CPU use in games, set 2000–4000 Hz in your mouse software.",
             "Veldig høy polling. Med denne prosessoren er gevinsten over 1000–2000 Hz liten. Merker du hakking eller høy CPU-bruk i spill, sett 2000–4000 Hz i museprogramvaren.");
         Add(d, "Very high rate, fine on this PC. If a CPU-heavy game ever stutters, try 4000 Hz in your mouse software.",
