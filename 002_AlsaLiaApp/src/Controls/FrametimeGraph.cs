@@ -98,9 +98,21 @@ public class FrametimeGraph : FrameworkElement
     public FrametimeGraph()
     {
         ClipToBounds = true;
-        // Stops the per-frame redraw when the control leaves the tree so the static Rendering
-        // event does not keep it alive.
-        Unloaded += (_, _) => Unhook();
+        // Stops the per-frame redraw and the collection subscription when the control leaves the
+        // tree, so neither the static Rendering event nor a live Samples collection keeps it alive;
+        // coming back subscribes again and reloads what arrived meanwhile.
+        Unloaded += (_, _) =>
+        {
+            Unhook();
+            if (Samples is System.Collections.Specialized.INotifyCollectionChanged occ) occ.CollectionChanged -= OnCollectionChanged;
+        };
+        Loaded += (_, _) =>
+        {
+            if (Samples is not System.Collections.Specialized.INotifyCollectionChanged occ) return;
+            occ.CollectionChanged -= OnCollectionChanged;
+            occ.CollectionChanged += OnCollectionChanged;
+            Reload();
+        };
     }
 
     private static void OnSamplesChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

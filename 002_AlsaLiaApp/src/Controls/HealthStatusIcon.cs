@@ -16,7 +16,7 @@ public class HealthStatusIcon : FrameworkElement
 
     public static readonly DependencyProperty StateProperty =
         DependencyProperty.Register(nameof(State), typeof(ReadinessState?), typeof(HealthStatusIcon),
-            new PropertyMetadata(null, OnStateChanged));
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender, OnStateChanged));
 
     public static readonly DependencyProperty DelayMsProperty =
         DependencyProperty.Register(nameof(DelayMs), typeof(double), typeof(HealthStatusIcon),

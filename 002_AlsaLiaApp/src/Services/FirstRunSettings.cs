@@ -74,14 +74,15 @@ public static class FirstRunSettings
     }
 
     /// <summary>Demo menu: show the window again.</summary>
-    public static void Reset()
+    public static void Reset(bool isDemo)
     {
         lock (Gate)
         {
             _shownThisProcess = false;
             _resetThisProcess = true;
-            // Clear the stored flag so the window also shows on the next launch.
-            if (IsCompleted()) Write(completed: false);
+            // Clear the stored flag so the window also shows on the next launch; never from the
+            // demo build, which mutates nothing.
+            if (!isDemo && IsCompleted()) Write(completed: false);
         }
     }
 

@@ -37,9 +37,10 @@ internal static class GameIcons
 
     private static HttpClient CreateHttp()
     {
-        // The 8 second timeout bounds each Steam download; a timeout surfaces as an exception that
-        // the caller logs and turns into null.
-        var client = new HttpClient { Timeout = TimeSpan.FromSeconds(8) };
+        // The 8 second timeout bounds each Steam download, body included, and the body is buffered
+        // up to 1,000,000 bytes; a timeout or a larger body surfaces as an exception that the caller
+        // logs and turns into null.
+        var client = new HttpClient { Timeout = TimeSpan.FromSeconds(8), MaxResponseContentBufferSize = 1_000_000 };
         client.DefaultRequestHeaders.UserAgent.ParseAdd("TalteVex/" + AppServices.AppVersion);
         return client;
     }
@@ -169,15 +170,15 @@ internal static class GameIcons
             }
 
             var url = $"https://cdn.cloudflare.steamstatic.com/steamcommunity/public/images/apps/{appId}/{hash}.ico";
-            using var resp = await Http.GetAsync(url, HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false);
+            using var resp = await Http.GetAsync(url).ConfigureAwait(false);
             if (!resp.IsSuccessStatusCode)
             {
                 Infrastructure.Log.Warn($"Steam icon for {id}: HTTP {(int)resp.StatusCode}");
                 return null;
             }
 
-            // Headers are read first so an announced body over 1,000,000 bytes is refused before
-            // download; the length check after reading covers responses that announce none.
+            // The client refuses an announced body over 1,000,000 bytes before download and stops
+            // reading one that announces none once it grows past that; these checks repeat both.
             if (resp.Content.Headers.ContentLength is > 1_000_000)
             {
                 return null;

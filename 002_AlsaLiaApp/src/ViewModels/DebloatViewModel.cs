@@ -151,7 +151,7 @@ public sealed partial class DebloatViewModel : PageViewModel
                 () => Debloat.RemoveAsync(chosen, progress)).ConfigureAwait(true);
 
             // Drop what was removed from the candidate list; keep the failures visible.
-            foreach (BloatItemViewModel item in Items.Where(i => i.IsSelected).ToList())
+            foreach (BloatItemViewModel item in Items.Where(i => chosen.Contains(i.App)).ToList())
             {
                 // Failures are matched by display name, so this relies on RemoveAsync reporting
                 // failures with the exact DisplayName; any other string leaves the item treated as

@@ -41,6 +41,7 @@ public sealed partial class FirstRunViewModel : ObservableObject
     private bool _closed;
     private bool _tweaksLoaded;
     private int _sampleCounter;
+    private bool _benchSaved;
 
     public FirstRunViewModel(AppServices services, MainViewModel main, Action close)
     {
@@ -446,6 +447,7 @@ public sealed partial class FirstRunViewModel : ObservableObject
             try
             {
                 bench.Save(result);
+                _benchSaved = true;
             }
             catch (Exception e)
             {
@@ -458,7 +460,7 @@ public sealed partial class FirstRunViewModel : ObservableObject
             BeforeLowFps = result.OnePercentLowFps;
             BeforeStdDevMs = result.FrametimeStdDevMs;
             HasBenchResult = true;
-            BenchStatus = Loc.T("Before result saved – compare it with an After run later.");
+            BenchStatus = Loc.T(_benchSaved ? "Before result saved – compare it with an After run later." : "Benchmark not saved");
             Log.Info($"First-run Before benchmark: avg {result.AvgFps:0.0} fps, 1% low {result.OnePercentLowFps:0.0}");
         }
         catch (OperationCanceledException)
@@ -717,10 +719,10 @@ public sealed partial class FirstRunViewModel : ObservableObject
                     : IssueCount > 1 ? Loc.F(", {0} things worth fixing", IssueCount) : ""))
             : new FirstRunSummaryItem(false, Loc.T("Scan skipped – run it any time from the Dashboard")));
 
-        Summary.Add(HasBenchResult
+        Summary.Add(_benchSaved
             ? new FirstRunSummaryItem(true, Loc.F("Before benchmark saved – {0} FPS average, 1% low {1} FPS",
                 BeforeAvgFps.ToString("0", p), BeforeLowFps.ToString("0", p)))
-            : new FirstRunSummaryItem(false, Loc.T("Before benchmark skipped")));
+            : new FirstRunSummaryItem(false, Loc.T(HasBenchResult ? "Benchmark not saved" : "Before benchmark skipped")));
 
         Summary.Add(AppliedCount > 0
             ? new FirstRunSummaryItem(true, AppliedCount == 1
@@ -736,15 +738,15 @@ public sealed partial class FirstRunViewModel : ObservableObject
                 : Loc.F("Restart your PC to finish {0} tweaks before benchmarking again", RebootCount)));
         }
 
-        // The After prompt only makes sense when there is both a Before result and at least one
-        // applied tweak to compare.
-        if (HasBenchResult && AppliedCount > 0)
+        // The After prompt only makes sense when there is both a saved Before result and at least
+        // one applied tweak to compare.
+        if (_benchSaved && AppliedCount > 0)
         {
             DoneHeadline = Loc.T("Now see the difference.");
             DoneText = Loc.T("Run the After benchmark with the same settings. Differences under 5% are normal run-to-run variation.");
             BenchmarkButtonText = Loc.T("Run the After benchmark");
         }
-        else if (HasBenchResult)
+        else if (_benchSaved)
         {
             DoneHeadline = Loc.T("You're all set.");
             DoneText = Loc.T("Apply tweaks on the Optimize page whenever you like, then run the After benchmark to compare.");

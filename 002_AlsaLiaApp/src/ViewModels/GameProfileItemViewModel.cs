@@ -234,6 +234,8 @@ public sealed partial class GameProfileItemViewModel : ObservableObject
     /// </summary>
     private async System.Threading.Tasks.Task LoadSuggestionsAsync()
     {
+        // A panel reopened while a load is still running keeps that load, so the list fills once.
+        if (IsLoadingSuggestions) return;
         IsLoadingSuggestions = true;
         HasNoSuggestions = false;
         Suggestions.Clear();

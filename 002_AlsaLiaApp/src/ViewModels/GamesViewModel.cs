@@ -314,7 +314,7 @@ public sealed partial class GamesViewModel : PageViewModel
             // the user's choice holds for the next launch.
             SetPreference(false);
             await StopWatchingCoreAsync();
-            Toasts.Show(Loc.T("Auto-Boost is off"), Loc.T("Games run with your normal settings."), ToastKind.Info, 4.5);
+            if (!IsWatching) Toasts.Show(Loc.T("Auto-Boost is off"), Loc.T("Games run with your normal settings."), ToastKind.Info, 4.5);
         }
         else
         {

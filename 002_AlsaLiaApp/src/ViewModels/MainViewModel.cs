@@ -90,7 +90,7 @@ public sealed partial class MainViewModel : ObservableObject
     {
         // Reset before the guide is created, so a guide opened again from Settings starts from the
         // beginning, not from where it was left.
-        FirstRunSettings.Reset();
+        FirstRunSettings.Reset(_services.IsDemo);
         FirstRun = new FirstRunViewModel(_services, this, () => FirstRun = null);
     }
 

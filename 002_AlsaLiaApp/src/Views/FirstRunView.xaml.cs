@@ -570,7 +570,7 @@ public partial class FirstRunView : UserControl
 
         _ambientRunning = true;
         WordmarkShift.BeginAnimation(TranslateTransform.XProperty,
-            new DoubleAnimation(0, 2, TimeSpan.FromSeconds(9)) { RepeatBehavior = RepeatBehavior.Forever });
+            new DoubleAnimation(0, 2, TimeSpan.FromSeconds(9)) { AutoReverse = true, RepeatBehavior = RepeatBehavior.Forever });
         WordGlow.BeginAnimation(OpacityProperty,
             new DoubleAnimation(0.25, 0.6, TimeSpan.FromSeconds(2.8))
             {
