@@ -31,25 +31,24 @@ public static class BenchmarkStats
         if (frametimesMs.Count == 0)
             throw new InvalidOperationException("No frames were captured.");
 
-        var frames = frametimesMs;
-        double totalMs = frames.Sum();
-        double avgMs = totalMs / frames.Count;
+        double totalMs = frametimesMs.Sum();
+        double avgMs = totalMs / frametimesMs.Count;
         // This is the population variance, divided by n rather than n - 1.
-        double variance = frames.Sum(f => (f - avgMs) * (f - avgMs)) / frames.Count;
+        double variance = frametimesMs.Sum(f => (f - avgMs) * (f - avgMs)) / frametimesMs.Count;
 
-        var sorted = frames.ToArray();
+        var sorted = frametimesMs.ToArray();
         Array.Sort(sorted);
 
         return new BenchmarkResult(
             Label: label,
             RunAt: runAt,
             Duration: TimeSpan.FromMilliseconds(totalMs),
-            AvgFps: frames.Count / (totalMs / 1000.0),
+            AvgFps: frametimesMs.Count / (totalMs / 1000.0),
             OnePercentLowFps: 1000.0 / SlowestMean(sorted, 0.01),
             PointOnePercentLowFps: 1000.0 / SlowestMean(sorted, 0.001),
             FrametimeAvgMs: avgMs,
             FrametimeStdDevMs: Math.Sqrt(variance),
-            FrametimesMs: Downsample(frames, maxGraphPoints));
+            FrametimesMs: Downsample(frametimesMs, maxGraphPoints));
     }
 
     /// <summary>Mean frame time over the slowest <paramref name="fraction"/> of frames (at least one frame).</summary>

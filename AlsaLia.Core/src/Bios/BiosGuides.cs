@@ -2,8 +2,8 @@ namespace AlsaLia.Core.Bios;
 
 /// <summary>
 /// Step-by-step guides for the BIOS settings AlsaLia reads. The menus don't match across boards (an
-/// "XMP" setting is called "Extreme Memory Profile" on MSI, Resizable BAR is "Smart Access
-/// Memory" on GIGABYTE), so each guide lists where to look per brand, plus a generic fallback.
+/// "XMP" setting is called "Extreme Memory Profile" on GIGABYTE, Resizable BAR is "Clever Access
+/// Memory" on ASRock), so each guide lists where to look per brand, plus a generic fallback.
 /// </summary>
 public static class BiosGuides
 {

@@ -36,7 +36,7 @@ public sealed class BiosService : IBiosService
         ManagementBaseObject? bios = First("SELECT SMBIOSBIOSVersion, ReleaseDate FROM Win32_BIOS");
         // A missing board or BIOS object leaves these as empty strings, and an empty maker gives
         // brand Other.
-        string mobo = Str(board?["Manufacturer"]), model = Str(board?["Product"]), version = Str(bios?["SMBIOSBIOSVersion"]);
+        string boardMaker = Str(board?["Manufacturer"]), model = Str(board?["Product"]), version = Str(bios?["SMBIOSBIOSVersion"]);
 
         DateTime? released = null;
         try
@@ -53,7 +53,7 @@ public sealed class BiosService : IBiosService
         bool amd = Str(First("SELECT Manufacturer FROM Win32_Processor")?["Manufacturer"])
             .Contains("AMD", StringComparison.OrdinalIgnoreCase);
         bool laptop = IsLaptop();
-        string brand = BiosGuides.BrandOf(mobo);
+        string brand = BiosGuides.BrandOf(boardMaker);
 
         // Only the three WMI-probed checks are wrapped in Safe; Secure Boot and TPM arrive as
         // already computed states.
@@ -68,7 +68,7 @@ public sealed class BiosService : IBiosService
                 "Required by Windows 11 and by Valorant (Vanguard)."),
         };
 
-        return new BiosReport(mobo, model, version, released, brand, laptop, amd, checks);
+        return new BiosReport(boardMaker, model, version, released, brand, laptop, amd, checks);
     }
 
     /// <summary>
@@ -131,7 +131,7 @@ public sealed class BiosService : IBiosService
             return new("xmp", title, ReadinessState.No, $"Probably off ({speed} MT/s)",
                 "RAM runs at a slow standard speed until you turn on its profile. It's often the biggest free FPS gain, especially for 1% lows.", steps);
 
-        // A mid-range speed (e.g. running a 5200 kit at 4800 while XMP 5200 is on) is a
+        // A mid-range speed (e.g. DDR4 at 3200 or DDR5 at 5600) is a
         // manual overclock, so we can't reliably call it off; tell the user how to check.
         return new("xmp", title, ReadinessState.Unknown,
             $"{speed} MT/s. If your RAM box says a higher speed, turn it on.",

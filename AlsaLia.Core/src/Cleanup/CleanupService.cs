@@ -253,8 +253,7 @@ public sealed class CleanupService : ICleanupService
 
             using var h = FileHandles.Open(full, false);
             if (h.IsInvalid) return null;
-            var attrs = FileHandles.GetAttributes(h);
-            if (attrs is not { } a || (a & (uint)FileAttributes.ReparsePoint) != 0 || (a & (uint)FileAttributes.Directory) == 0)
+            if (FileHandles.GetAttributes(h) is not { } a || (a & (uint)FileAttributes.ReparsePoint) != 0 || (a & (uint)FileAttributes.Directory) == 0)
                 return null;
             var final = FileHandles.GetFinalPath(h);
             if (string.IsNullOrEmpty(final)) return null;
@@ -308,8 +307,7 @@ public sealed class CleanupService : ICleanupService
         {
             using var h = FileHandles.Open(path, true);
             if (h.IsInvalid) return 0;
-            var attrs = FileHandles.GetAttributes(h);
-            if (attrs is not { } a) return 0;
+            if (FileHandles.GetAttributes(h) is not { } a) return 0;
             if ((a & (uint)FileAttributes.ReparsePoint) != 0) return 0; // never act on a link
             if (((a & (uint)FileAttributes.Directory) != 0) != expectDirectory) return 0;
 

@@ -437,10 +437,10 @@ public sealed partial class GameProfileService : IGameProfileService, IAutoBoost
 
         var previous = PowrProf.GetActiveScheme();
         // Classify through the registered power tweak when available, otherwise through the well-known schemes.
-        var registryRung = tweak as PowerPlanTweak;
+        var powerTweak = tweak as PowerPlanTweak;
         // If a high-performance scheme is already active, nothing is changed and no marker is
         // written, so the exit does not switch away from the user's own choice.
-        if (registryRung is not null ? registryRung.IsHighPerformanceScheme(previous) : IsBuiltInHigh(previous))
+        if (powerTweak is not null ? powerTweak.IsHighPerformanceScheme(previous) : IsBuiltInHigh(previous))
             return "power plan already on high performance";               // never stack on an existing boost
 
         var existing = PowrProf.EnumerateSchemes().ToHashSet();

@@ -34,7 +34,7 @@ public static class GamesGpuProbe
     }
 
     /// <summary>
-    /// Which company to show driver updates for. Dedicated cards are checked
+    /// Which company's game-setting notes to show. Dedicated cards are checked
     /// before built-in graphics, so a gaming card wins over the processor's own.
     /// </summary>
     public static GpuVendor DetectVendor(IEnumerable<string> gpuNames)

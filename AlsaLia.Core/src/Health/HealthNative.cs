@@ -7,7 +7,7 @@ internal static class HealthNative
 {
     /// <summary>A FILETIME; Value is the 100 ns count as one number.</summary>
     [StructLayout(LayoutKind.Sequential)]
-    public struct FileTimeLike
+    public struct FileTime
     {
         public uint Low, High;
         public readonly ulong Value => (ulong)High << 32 | Low;
@@ -22,7 +22,7 @@ internal static class HealthNative
     }
 
     [DllImport("kernel32.dll", SetLastError = true)]
-    public static extern bool GetSystemTimes(out FileTimeLike idle, out FileTimeLike kernel, out FileTimeLike user);
+    public static extern bool GetSystemTimes(out FileTime idle, out FileTime kernel, out FileTime user);
 
     [DllImport("kernel32.dll", SetLastError = true)]
     public static extern bool GlobalMemoryStatusEx(ref MemoryStatusEx m);

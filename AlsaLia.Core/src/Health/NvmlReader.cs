@@ -57,7 +57,7 @@ internal sealed class NvmlReader
         {
             // Used bytes converted to GiB, e.g. 4294967296 bytes gives 4.0.
             if (_getMem!(_device, out NvmlMemory m) == NvmlSuccess && m.Total > 0)
-                vram = (double)m.Used / (1024.0 * 1024.0 * 1024.0);
+                vram = m.Used / (1024.0 * 1024.0 * 1024.0);
         }
         catch { }
         return (temp, vram);

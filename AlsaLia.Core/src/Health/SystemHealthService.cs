@@ -35,7 +35,7 @@ public sealed class SystemHealthService : ISystemHealthService
         {
             var tpm = Probe(ReadTpm, ReadinessState.Unknown);
             ct.ThrowIfCancellationRequested();
-            var sb = Probe(ReadSecureBoot, ReadinessState.Unknown);
+            var secureBoot = Probe(ReadSecureBoot, ReadinessState.Unknown);
             ct.ThrowIfCancellationRequested();
             var (vbs, hvci, hvciPending) = Probe(ReadDeviceGuard,
                 (ReadinessState.Unknown, ReadinessState.Unknown, false));
@@ -43,12 +43,12 @@ public sealed class SystemHealthService : ISystemHealthService
             bool win11 = IsWindows11;
             // Vanguard readiness requires both TPM and Secure Boot to be Yes; Unknown counts as not
             // ready.
-            bool vanguard = tpm is ReadinessState.Yes && sb == ReadinessState.Yes;
+            bool vanguard = tpm is ReadinessState.Yes && secureBoot == ReadinessState.Yes;
             // FACEIT needs Memory Integrity; on Windows 11 it also needs what Vanguard needs.
             bool faceit = hvci == ReadinessState.Yes && (!win11 || vanguard);
 
-            string summary = BuildSummary(tpm, sb, hvci, vanguard, faceit, win11, hvciPending);
-            return new AntiCheatReadiness(tpm, sb, vbs, hvci, vanguard, faceit, summary);
+            string summary = BuildSummary(tpm, secureBoot, hvci, vanguard, faceit, win11, hvciPending);
+            return new AntiCheatReadiness(tpm, secureBoot, vbs, hvci, vanguard, faceit, summary);
         }, ct);
 
     /// <summary>Windows 11 starts at build 22000.</summary>
@@ -77,7 +77,7 @@ public sealed class SystemHealthService : ISystemHealthService
                 .StartsWith("2.0", StringComparison.Ordinal) == true;
             return enabled && activated && twoPoint0 ? ReadinessState.Yes : ReadinessState.No;
         }
-        catch (ManagementException e) when (unchecked((int)e.ErrorCode) == unchecked((int)0x8004100E))
+        catch (ManagementException e) when (e.ErrorCode == ManagementStatus.InvalidNamespace)
         { return ReadinessState.No; }
         catch { return ReadinessState.Unknown; }
     }

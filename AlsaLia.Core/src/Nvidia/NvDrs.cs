@@ -4,7 +4,7 @@ namespace AlsaLia.Core.Nvidia;
 
 /// <summary>
 /// The NVIDIA driver settings API (NVAPI DRS), reached through <c>nvapi_QueryInterface</c> function ids.
-/// Only the generic get / set / delete-to-default calls are used here, all on the global (base) profile.
+/// Only the generic get / set / delete-to-default calls are used here, all on the current global profile.
 /// </summary>
 internal static class NvDrs
 {
@@ -21,7 +21,7 @@ internal static class NvDrs
     private const uint FnDestroySession = 0xDAD9CFF8;
     private const uint FnLoadSettings = 0x375DBD6B;
     private const uint FnSaveSettings = 0xFCBC7E14;
-    private const uint FnGetBaseProfile = 0x617BFF9F;
+    private const uint FnGetCurrentGlobalProfile = 0x617BFF9F;
     private const uint FnGetSetting = 0x73BF8338;
     private const uint FnSetSetting = 0x577DD202;
     private const uint FnDeleteSetting = 0xE4A26362;
@@ -83,7 +83,7 @@ internal static class NvDrs
 
                     // Location 0 is the user's own layer. Anything else means the value we found is
                     // an inherited driver default, which must not be reported as a user setting.
-                    if (Marshal.ReadInt32(buf, OffLocation) != 0) return null;
+                    if (Marshal.ReadInt32(buf, OffLocation) != CurrentProfileLocation) return null;
                     // Only dword settings are handled; any other type throws rather than
                     // misreading the value field.
                     return Marshal.ReadInt32(buf, OffSettingType) != DwordType
@@ -156,7 +156,7 @@ internal static class NvDrs
             try
             {
                 Check(Fn<SessionFn>(FnLoadSettings)(session), "load");
-                Check(Fn<GetProfileFn>(FnGetBaseProfile)(session, out var profile), "open the global profile");
+                Check(Fn<GetProfileFn>(FnGetCurrentGlobalProfile)(session, out var profile), "open the global profile");
                 return work(session, profile);
             }
             finally

@@ -26,7 +26,7 @@ public static class FeatureTweaks
     public static IEnumerable<ITweak> Debloat(IBackupStore backups) => Array.Empty<ITweak>();
 
     /// <summary>
-    /// OverlayTestMode has no second value, so revert depends on the stored backup.
+    /// OverlayTestMode has no second value, so an absent value never counts as applied.
     /// </summary>
     public static IEnumerable<ITweak> Input(IBackupStore backups) =>
         new ITweak[]
@@ -70,8 +70,8 @@ public static class FeatureTweaks
         };
 
     /// <summary>
-    /// Where a second value is given it is the restore target on revert, e.g. SystemResponsiveness
-    /// goes 20 back from 10.
+    /// Where a second value is given it is what an absent value counts as, e.g. a missing
+    /// SystemResponsiveness counts as 20, not the 10 it is set to.
     /// </summary>
     public static IEnumerable<ITweak> System(IBackupStore backups) =>
         new ITweak[]
