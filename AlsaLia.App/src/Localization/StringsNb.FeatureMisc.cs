@@ -50,7 +50,7 @@ public static partial class StringsNb
     /// <summary>
     /// Sidebar labels, extra tweaks, PresentMon credit, game detection and mouse polling texts.
     /// </summary>
-    private static void AddFeaturePolish(Dictionary<string, string> d)
+    private static void AddFeatureMisc(Dictionary<string, string> d)
     {
         // Sidebar groups and search.
         Add(d, "BOOST", "BOOST");

@@ -38,7 +38,7 @@ public static partial class StringsNb
         AddFeatureProfiles(d);
         AddFeatureBios(d);
         AddFeatureUpgrade(d);
-        AddFeaturePolish(d);
+        AddFeatureMisc(d);
         // Patterns are added in this order, so core patterns sit ahead of feature and BIOS
         // patterns in the list.
         AddCorePatterns(patterns);
