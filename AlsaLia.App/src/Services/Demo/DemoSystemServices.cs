@@ -257,12 +257,11 @@ internal sealed class DemoBenchmarkService : IBenchmarkService
         // Thins the stored trace to roughly 2000 points. Below 4000 samples step is 1 and every
         // sample is kept; with 5000 samples step is 2 and every other one is kept.
         int step = Math.Max(1, sampled.Count / 2000);
-        var result = new BenchmarkResult(
+        return new BenchmarkResult(
             Label: label, RunAt: DateTimeOffset.Now, Duration: duration,
             AvgFps: 1000.0 / avg, OnePercentLowFps: P(0.01), PointOnePercentLowFps: P(0.001),
             FrametimeAvgMs: avg, FrametimeStdDevMs: stddev,
             FrametimesMs: sampled.Where((_, i) => i % step == 0).ToList());
-        return result;
     }
 }
 

@@ -45,7 +45,7 @@ public sealed partial class FirstRunTweakItem : ObservableObject
     [ObservableProperty] private string _message;
 }
 
-/// <summary>Ligne de l'écran de fin du premier lancement.</summary>
+/// <summary>One line of the first-run summary screen.</summary>
 public sealed class FirstRunSummaryItem
 {
     public FirstRunSummaryItem(bool? ok, string text)
