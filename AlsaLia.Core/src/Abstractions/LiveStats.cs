@@ -27,7 +27,7 @@ public sealed record DriverStatus(
     /// <summary>Short human-readable note about the online check (e.g. "Checked online via GPUInf").</summary>
     string? CheckNote = null);
 
-/// <summary>An applied tweak, identified by id and name.</summary>
+/// <summary>A tweak the user applied that no longer reads as applied, identified by id and name.</summary>
 public sealed record TweakDrift(string TweakId, string TweakName);
 
 /// <summary>Round-trip ICMP statistics for one reference host.</summary>
