@@ -222,7 +222,7 @@ public class FrametimeGraph : FrameworkElement
         // Grid + right-side fps labels at 240 / 144 / 60 / 30 — skip thresholds clearly above the current top.
         foreach (var (ms, label) in new[] { (4.17, "240"), (6.94, "144"), (16.67, "60"), (33.3, "30") })
         {
-            // Thresholds at or above 98% of the axis top are skipped so labels are not drawn at
+            // Thresholds above 98% of the axis top are skipped so labels are not drawn at
             // the edge.
             if (ms > _yMax * 0.98) continue;
             // Rounding plus 0.5 centers the 1-px dashed line on a pixel row so it stays sharp.

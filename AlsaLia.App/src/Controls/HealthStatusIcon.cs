@@ -123,10 +123,9 @@ public class HealthStatusIcon : FrameworkElement
         };
 
         // Glyph points, normalized 0..1 inside the disc.
-        var s = size;
-        var ox = center.X - s / 2;
-        var oy = center.Y - s / 2;
-        Point At(double x, double y) => new(ox + x * s, oy + y * s);
+        var ox = center.X - size / 2;
+        var oy = center.Y - size / 2;
+        Point At(double x, double y) => new(ox + x * size, oy + y * size);
 
         switch (State)
         {

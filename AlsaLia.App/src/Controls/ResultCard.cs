@@ -95,10 +95,10 @@ public partial class ResultCard : UserControl
 
     private static void SetDelta(TextBlock text, Border pill, double pct)
     {
-        var invariant = CultureInfo.CurrentCulture;
+        var culture = CultureInfo.CurrentCulture;
         // Zero counts as a gain and shows "+0.0%". The minus is U+2212, not a hyphen.
         var sign = pct >= 0 ? "+" : "−";
-        text.Text = $"{sign}{Math.Abs(pct).ToString("0.0", invariant)}%";
+        text.Text = $"{sign}{Math.Abs(pct).ToString("0.0", culture)}%";
         // Changes under 0.5% either way are grey, e.g. −0.3 shows "−0.3%" in the neutral colour.
         var (fg, bg) = Math.Abs(pct) < 0.5
             ? (Neutral, NeutralSoft)

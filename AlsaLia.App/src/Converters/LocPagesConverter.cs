@@ -3,7 +3,7 @@ using System.Windows.Data;
 
 namespace AlsaLia.App.Converters;
 
-// Converts a string (sidebar page title / crumb label) using Loc.T; parameter "upper" uppercases.
+// Converts a bound string (a game tip or a first-run finding) using Loc.T; parameter "upper" uppercases.
 public sealed class LocPagesConverter : IValueConverter
 {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

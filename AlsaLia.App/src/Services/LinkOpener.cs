@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using AlsaLia.App.Infrastructure;
 using AlsaLia.Core;
 using AlsaLia.Core.Debloat;
-using Localize = AlsaLia.App.Localization.Loc;
+using AlsaLia.App.Localization;
 
 namespace AlsaLia.App.Services;
 
@@ -98,7 +98,7 @@ public sealed class LinkOpener(ToastService toasts)
             // Explorer is not started.
             if (!Directory.Exists(full))
             {
-                toasts.Show(Capitalize(Localize.F("No {0} yet", Localize.T(displayName))), "It is created once AlsaLia has something to write there.", ToastKind.Info, 4.5);
+                toasts.Show(Capitalize(Loc.F("No {0} yet", Loc.T(displayName))), "It is created once AlsaLia has something to write there.", ToastKind.Info, 4.5);
                 return false;
             }
             return Launch(full, displayName);
@@ -106,7 +106,7 @@ public sealed class LinkOpener(ToastService toasts)
         catch (Exception ex)
         {
             Log.Error("Could not open " + displayName, ex);
-            toasts.Error(Localize.F("Could not open {0}", Localize.T(displayName)), ex.Message);
+            toasts.Error(Loc.F("Could not open {0}", Loc.T(displayName)), ex.Message);
             return false;
         }
     }
@@ -143,7 +143,7 @@ public sealed class LinkOpener(ToastService toasts)
         catch (Exception ex)
         {
             Log.Error($"Could not open {displayName} ({target})", ex);
-            toasts.Error(Localize.F("Could not open {0}", Localize.T(displayName)), ex.Message);
+            toasts.Error(Loc.F("Could not open {0}", Loc.T(displayName)), ex.Message);
             return false;
         }
     }

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using AlsaLia.App.Localization;
 using AlsaLia.Core.Abstractions;
-using Localize = AlsaLia.App.Localization.Loc;
 
 namespace AlsaLia.App.Services;
 
@@ -25,8 +24,8 @@ public sealed class ToastService
 
         var toast = new ToastItem
         {
-            Title = Localize.T(title),
-            Message = message is null ? null : Localize.T(message),
+            Title = Loc.T(title),
+            Message = message is null ? null : Loc.T(message),
             Kind = kind,
             CloseAction = Dismiss
         };

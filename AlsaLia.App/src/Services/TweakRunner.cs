@@ -1,7 +1,7 @@
 using AlsaLia.App.Infrastructure;
 using AlsaLia.Core;
 using AlsaLia.Core.Abstractions;
-using Localize = AlsaLia.App.Localization.Loc;
+using AlsaLia.App.Localization;
 
 namespace AlsaLia.App.Services;
 
@@ -47,12 +47,12 @@ public sealed class TweakRunner
             TweakResult result;
             // Creation runs off the UI thread. Exceptions become a failed result, so the tweak
             // still proceeds without a restore point.
-            try { result = await Task.Run(() => _core.RestorePoints.CreateAsync(Localize.T("AlsaLia Boost – before tweaks"))); }
+            try { result = await Task.Run(() => _core.RestorePoints.CreateAsync(Loc.T("AlsaLia Boost – before tweaks"))); }
             catch (Exception ex) { result = TweakResult.Fail(ex.Message); }
             Log.Info("Restore point: " + (result.Success ? "OK" : "FAILED") + " - " + result.Message);
             _restorePointAttempted = true;
             if (result.Success) _toasts.Success("Restore point created", result.Message);
-            else _toasts.Warning("Restore point not created", Localize.T(result.Message) + " " + Localize.T("Your changes are still individually undoable in the Undo Center."));
+            else _toasts.Warning("Restore point not created", Loc.T(result.Message) + " " + Loc.T("Your changes are still individually undoable in the Undo Center."));
         }
         finally { _restoreGate.Release(); }
     }
@@ -66,7 +66,7 @@ public sealed class TweakRunner
         if (IsLocked(tweak))
         {
             Log.Info("Apply " + tweak.Id + ": blocked (Pro required)");
-            _toasts.Warning("Pro feature", Localize.F("\"{0}\" is part of AlsaLia Boost Pro.", Localize.T(tweak.Name)));
+            _toasts.Warning("Pro feature", Loc.F("\"{0}\" is part of AlsaLia Boost Pro.", Loc.T(tweak.Name)));
             return TweakResult.Fail("Requires Pro");
         }
 
@@ -82,10 +82,10 @@ public sealed class TweakRunner
         if (!quiet)
         {
             if (result.Success)
-                _toasts.Success(Localize.F("{0} applied", Localize.T(tweak.Name)),
+                _toasts.Success(Loc.F("{0} applied", Loc.T(tweak.Name)),
                     tweak.RequiresReboot ? "Restart your PC to finish." : result.Message);
             else
-                _toasts.Error(Localize.F("{0} failed", Localize.T(tweak.Name)), result.Message);
+                _toasts.Error(Loc.F("{0} failed", Loc.T(tweak.Name)), result.Message);
         }
         TweakChanged?.Invoke(this, tweak.Id);
         return result;
@@ -105,10 +105,10 @@ public sealed class TweakRunner
         if (!quiet)
         {
             if (result.Success)
-                _toasts.Success(Localize.F("{0} reverted", Localize.T(tweak.Name)),
+                _toasts.Success(Loc.F("{0} reverted", Loc.T(tweak.Name)),
                     tweak.RequiresReboot ? "Restart your PC to finish." : result.Message);
             else
-                _toasts.Error(Localize.F("Could not revert {0}", Localize.T(tweak.Name)), result.Message);
+                _toasts.Error(Loc.F("Could not revert {0}", Loc.T(tweak.Name)), result.Message);
         }
         TweakChanged?.Invoke(this, tweak.Id);
         return result;

@@ -77,8 +77,7 @@ public sealed partial class BiosViewModel : PageViewModel
 
             // Only checks that need attention and are recommended are counted, matching the ones
             // that open expanded.
-            var attention = System.Linq.Enumerable.Count(report.Checks,
-                c => c.State == ReadinessState.No && c.AutoDetected);
+            var attention = report.Checks.Count(c => c.State == ReadinessState.No && c.AutoDetected);
             Summary = attention == 0
                 ? Loc.T("Everything AlsaLia can check looks good.")
                 : Loc.F("{0} settings could give you more performance or are needed by anti-cheat. Open them for the steps.", attention);
@@ -104,14 +103,12 @@ public sealed partial class BiosCheckViewModel : ObservableObject
 {
     public BiosCheckViewModel(BiosCheck c)
     {
-        Title = global::AlsaLia.App.Localization.Loc.T(c.Title);
-        Status = global::AlsaLia.App.Localization.Loc.T(c.StatusText);
-        Why = global::AlsaLia.App.Localization.Loc.T(c.Why);
+        Title = Loc.T(c.Title);
+        Status = Loc.T(c.StatusText);
+        Why = Loc.T(c.Why);
         State = c.State;
         // Numbers each localized step from 1, e.g. "1. …", "2. …".
-        Steps = System.Linq.Enumerable.ToList(
-            System.Linq.Enumerable.Select(c.Steps,
-                (string s, int i) => (string)$"{i + 1}. {(global::AlsaLia.App.Localization.Loc.T(s))}"));
+        Steps = c.Steps.Select((s, i) => $"{i + 1}. {Loc.T(s)}").ToList();
         // Steps are hidden for settings already in the Yes state, even when steps exist.
         HasSteps = Steps.Count > 0 && c.State != ReadinessState.Yes;
         IsExpanded = c.State == ReadinessState.No && c.AutoDetected;

@@ -70,7 +70,7 @@ public sealed partial class FindingItemViewModel : ObservableObject
     }
 }
 
-/// <summary>One live gauge for the dashboard's hardware tile grid.</summary>
+/// <summary>One tile of the dashboard's hardware grid, filled from the scan report.</summary>
 public sealed class HardwareTileViewModel
 {
     public HardwareTileViewModel(string label, string value, string detail,

@@ -231,8 +231,8 @@ public sealed partial class BloatItemViewModel : ObservableObject
     public BloatItemViewModel(BloatApp app)
     {
         App = app;
-        Name = Localization.Loc.T(app.DisplayName);
-        Description = Localization.Loc.T(app.Description);
+        Name = Loc.T(app.DisplayName);
+        Description = Loc.T(app.Description);
     }
 }
 
@@ -249,7 +249,7 @@ public sealed partial class RemovedItemViewModel
     {
         App = app;
         _owner = owner;
-        Name = Localization.Loc.T(app.DisplayName);
+        Name = Loc.T(app.DisplayName);
         // Short date in the user's culture and local time zone.
         When = app.RemovedAt.LocalDateTime.ToString("d", System.Globalization.CultureInfo.CurrentCulture);
     }

@@ -500,12 +500,12 @@ public sealed partial class GamesViewModel : PageViewModel
         VendorNotes.Clear();
         var pr = SelectedPreset?.Preset;
         if (pr is null) return;
-        Add(GpuVendor.Nvidia, pr.NvidiaNote);
-        Add(GpuVendor.Amd, pr.AmdNote);
-        Add(GpuVendor.Intel, pr.IntelNote);
+        AddVendorNote(GpuVendor.Nvidia, pr.NvidiaNote);
+        AddVendorNote(GpuVendor.Amd, pr.AmdNote);
+        AddVendorNote(GpuVendor.Intel, pr.IntelNote);
     }
 
-    private void Add(GpuVendor v, string? text)
+    private void AddVendorNote(GpuVendor v, string? text)
     {
         if (string.IsNullOrWhiteSpace(text)) return;
         // With no vendor known all notes show; once one is detected only that vendor's note stays.

@@ -317,7 +317,7 @@ public sealed partial class NetworkViewModel : PageViewModel
 
         // The provider is chosen per change, so set the tweak up before applying it. The tweak
         // (not this page) is what records and restores the previous setting.
-        if (Services.Core.Tweaks.Get(DnsTweakId) is not ITweak tweak)
+        if (Services.Core.Tweaks.Get(DnsTweakId) is not { } tweak)
         {
             return;
         }

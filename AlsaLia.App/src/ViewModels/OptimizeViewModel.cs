@@ -110,10 +110,10 @@ public sealed partial class OptimizeViewModel : PageViewModel
         var query = SearchText.Trim();
         foreach (var group in Groups)
         {
-            var cat = CategoryFilter is null || group.Category == CategoryFilter;
+            var categoryMatch = CategoryFilter is null || group.Category == CategoryFilter;
             foreach (var item in group.Items)
             {
-                var status = StatusFilter switch
+                var statusMatch = StatusFilter switch
                 {
                     "active" => item.IsApplied,
                     "off"    => !item.IsApplied,
@@ -121,11 +121,11 @@ public sealed partial class OptimizeViewModel : PageViewModel
                 };
                 // Display name and description match in the current culture. The tweak's
                 // underlying name matches ordinally, ignoring case.
-                var text = query.Length == 0
+                var textMatch = query.Length == 0
                     || item.Name.Contains(query, StringComparison.CurrentCultureIgnoreCase)
                     || item.Description.Contains(query, StringComparison.CurrentCultureIgnoreCase)
                     || item.Tweak.Name.Contains(query, StringComparison.OrdinalIgnoreCase);
-                item.IsVisible = cat && status && text;
+                item.IsVisible = categoryMatch && statusMatch && textMatch;
             }
             // The group's own visible count is recomputed here, after its items' flags are set,
             // and is used just below.

@@ -63,13 +63,13 @@ public sealed partial class SettingsViewModel : PageViewModel
     /// <summary>Display language: two radio buttons, one property per option.</summary>
     public bool IsEnglishSelected
     {
-        get => _language is "en";
-        set { if (value) SetLanguage("en"); }
+        get => _language is Loc.English;
+        set { if (value) SetLanguage(Loc.English); }
     }
     public bool IsNorwegianSelected
     {
-        get => _language is "nb";
-        set { if (value) SetLanguage("nb"); }
+        get => _language is Loc.Norwegian;
+        set { if (value) SetLanguage(Loc.Norwegian); }
     }
 
     private void SetLanguage(string language)

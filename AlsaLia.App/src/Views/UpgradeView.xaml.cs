@@ -92,8 +92,7 @@ public partial class UpgradeView : UserControl
         }
         else
         {
-            // Without motion, the end state is set directly; XAML presumably starts these at zero
-            // opacity.
+            // Without motion, the end state is set directly; the XAML starts these at zero opacity.
             this.Dim.Opacity = 1;
             this.Card.Opacity = 1;
         }

@@ -5,7 +5,7 @@ namespace AlsaLia.App.Services.Demo;
 /// <summary>Simulated System Health data so the Health Check, Dashboard stat bar and the anti-cheat note render without a real OS.</summary>
 internal sealed class DemoHealthService : ISystemHealthService
 {
-    /// <summary>The simulated driver drift targets one the app knows about, so "Rescan" has a real tweak to (un)apply.</summary>
+    /// <summary>The simulated tweak drift targets one the app knows about, so "Rescan" has a real tweak to (un)apply.</summary>
     private const string DriftedTweakId = "gaming.mouse-accel";
 
     private readonly ITweakRegistry _tweaks;

@@ -83,7 +83,7 @@ internal sealed class DemoInGameBenchmarkService : IInGameBenchmarkService
             live?.Report(new BenchmarkSample(elapsed.TotalSeconds, batchMax, liveFps));
         }
 
-        const int fullBlockSize = 2000;
-        return BenchmarkStats.Build(label, DateTimeOffset.Now, frames, fullBlockSize);
+        const int maxGraphPoints = 2000;
+        return BenchmarkStats.Build(label, DateTimeOffset.Now, frames, maxGraphPoints);
     }
 }
